@@ -1,0 +1,479 @@
+using System;
+
+public partial class ArithmeticEvaluator {
+  private sealed partial class Int32Value : Frame {
+    /// <summary>
+    /// Converts the wrapped int to the requested type. When isUnsigned is set, the bits are read as
+    /// a uint first, so -1 stands for 4294967295 and any target too small for that value throws
+    /// OverflowException.
+    /// </summary>
+    public override object ConvertTo(Type type,bool isUnsigned){
+      if(type==typeof(IntPtr)){
+        if(IntPtr.Size==4)
+          return new IntPtr(isUnsigned?checked((int)(uint)intValue):intValue);
+        // A 64-bit IntPtr holds every uint, so no check is needed. For example, unsigned -1
+        // becomes 0xFFFFFFFF, not -1.
+        return new IntPtr(isUnsigned?(long)(uint)intValue:intValue);
+      }
+      if(type==typeof(UIntPtr))
+        return new UIntPtr(isUnsigned?(uint)intValue:checked((uint)intValue));
+      switch(Type.GetTypeCode(type)){
+       case TypeCode.SByte:
+        return isUnsigned?checked((sbyte)(uint)intValue):checked((sbyte)intValue);
+       case TypeCode.Byte:
+        return isUnsigned?checked((byte)(uint)intValue):checked((byte)intValue);
+       case TypeCode.Int16:
+        return isUnsigned?checked((short)(uint)intValue):checked((short)intValue);
+       case TypeCode.UInt16:
+        return isUnsigned?checked((ushort)(uint)intValue):checked((ushort)intValue);
+       case TypeCode.Int32:
+        // When read as unsigned, values of 0x80000000 and above overflow int and throw. When read
+        // as signed, the value is returned unchanged.
+        return isUnsigned?checked((int)(uint)intValue):intValue;
+       case TypeCode.UInt32:
+        return isUnsigned?(uint)intValue:checked((uint)intValue);
+       case TypeCode.Int64:
+        // When read as unsigned, the value is zero-extended, so -1 gives 4294967295L. When read as
+        // signed, it is sign-extended.
+        return isUnsigned?(long)(uint)intValue:intValue;
+       case TypeCode.UInt64:
+        return isUnsigned?(uint)intValue:checked((uint)intValue);
+       case TypeCode.Double:
+        return isUnsigned?(double)(uint)intValue:intValue;
+      }
+      // Any type not handled above throws, including Single, Boolean and Char.
+      throw new ArgumentException();
+    }
+  }
+  private sealed partial class Int64Value : Frame {
+    private long longValue;
+    public override TypeCode GetTypeCode(){
+      return TypeCode.Int64;
+    }
+    public override Operand ToUnsignedValue(){
+      // Reinterprets the bits, so -1 becomes ulong.MaxValue.
+      return new UInt64Value((ulong)longValue);
+    }
+    public override Operand Clone(){
+      return new Int64Value(longValue);
+    }
+    public override object GetValue(){
+      return longValue;
+    }
+    public override void SetValue(object value){
+      // Convert accepts any IConvertible and throws OverflowException on out-of-range values
+      // rather than truncating.
+      longValue=Convert.ToInt64(value);
+    }
+    public override bool ToBoolean(){
+      return longValue!=0;
+    }
+    public override char ToChar(){
+      return(char)longValue;
+    }
+    public override byte ToByte(){
+      return(byte)longValue;
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)longValue;
+    }
+    public override short ToInt16(){
+      return(short)longValue;
+    }
+    /// <summary>
+    /// This narrowing is unchecked and keeps only the low 32 bits. For example, 0x100000001 gives
+    /// 1.
+    /// </summary>
+    public override int ToInt322(){
+      return(int)longValue;
+    }
+    public override long ToInt642(){
+      return longValue;
+    }
+    public override ushort ToUInt16(){
+      return(ushort)longValue;
+    }
+    public override uint ToUInt32(){
+      return(uint)longValue;
+    }
+    public override ulong ToUInt64(){
+      return(ulong)longValue;
+    }
+    public override float ToSingle(){
+      return longValue;
+    }
+    public override double ToDouble(){
+      return longValue;
+    }
+    public override IntPtr ToIntPtr(){
+      if(IntPtr.Size==4)
+        return new IntPtr((int)longValue);
+      return new IntPtr(longValue);
+    }
+    public override UIntPtr ToUIntPtr(){
+      if(UIntPtr.Size==4)
+        return new UIntPtr((uint)longValue);
+      return new UIntPtr((ulong)longValue);
+    }
+  }
+  private sealed class FloatValue : Frame {
+    private float floatValue;
+    public FloatValue(float value){
+      floatValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(float);
+    }
+    public override TypeCode GetTypeCode(){
+      return TypeCode.Single;
+    }
+    public override Operand Clone(){
+      return new FloatValue(floatValue);
+    }
+    public override object GetValue(){
+      return floatValue;
+    }
+    public override void SetValue(object value){
+      floatValue=Convert.ToSingle(value);
+    }
+    public override bool ToBoolean(){
+      // Any nonzero value is true, and NaN is also true because NaN != 0.
+      return Convert.ToBoolean(floatValue);
+    }
+    public override sbyte ToSByte(){
+      // Float-to-integer casts here are unchecked. A value outside the target range does not
+      // throw.
+      return(sbyte)floatValue;
+    }
+    public override short ToInt16(){
+      return(short)floatValue;
+    }
+    public override int ToInt322(){
+      return(int)floatValue;
+    }
+    public override long ToInt642(){
+      return(long)floatValue;
+    }
+    public override char ToChar(){
+      // Casts through ushort so the char gets the same truncation as ToUInt16. Out-of-range or NaN
+      // values give unspecified results in an unchecked context.
+      return(char)(ushort)floatValue;
+    }
+    public override byte ToByte(){
+      return(byte)floatValue;
+    }
+    public override ushort ToUInt16(){
+      return(ushort)floatValue;
+    }
+    public override uint ToUInt32(){
+      return(uint)floatValue;
+    }
+    public override ulong ToUInt64(){
+      return(ulong)floatValue;
+    }
+    public override float ToSingle(){
+      return floatValue;
+    }
+    public override double ToDouble(){
+      return floatValue;
+    }
+    public override IntPtr ToIntPtr(){
+      if(IntPtr.Size==4)
+        return new IntPtr((int)floatValue);
+      return new IntPtr((long)floatValue);
+    }
+    public override UIntPtr ToUIntPtr(){
+      if(IntPtr.Size==4)
+        return new UIntPtr((uint)floatValue);
+      return new UIntPtr((ulong)floatValue);
+    }
+  }
+  private sealed class DoubleValue : Frame {
+    private double doubleValue;
+    public DoubleValue(double value){
+      doubleValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(double);
+    }
+    public override TypeCode GetTypeCode(){
+      return TypeCode.Double;
+    }
+    public override Operand Clone(){
+      return new DoubleValue(doubleValue);
+    }
+    public override object GetValue(){
+      return doubleValue;
+    }
+    public override void SetValue(object value){
+      // This unboxes directly, so only a boxed double is accepted. Any other boxed type throws
+      // InvalidCastException, unlike the Convert-based setters.
+      doubleValue=(double)value;
+    }
+    public override bool ToBoolean(){
+      return Convert.ToBoolean(doubleValue);
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)doubleValue;
+    }
+    public override short ToInt16(){
+      return(short)doubleValue;
+    }
+    public override int ToInt322(){
+      return(int)doubleValue;
+    }
+    public override long ToInt642(){
+      return(long)doubleValue;
+    }
+    public override char ToChar(){
+      return(char)(ushort)doubleValue;
+    }
+    public override byte ToByte(){
+      return(byte)doubleValue;
+    }
+    public override ushort ToUInt16(){
+      return(ushort)doubleValue;
+    }
+    public override uint ToUInt32(){
+      return(uint)doubleValue;
+    }
+    public override ulong ToUInt64(){
+      return(ulong)doubleValue;
+    }
+    public override float ToSingle(){
+      return(float)doubleValue;
+    }
+    public override double ToDouble(){
+      return doubleValue;
+    }
+    public override IntPtr ToIntPtr(){
+      if(IntPtr.Size==4)
+        return new IntPtr((int)doubleValue);
+      return new IntPtr((long)doubleValue);
+    }
+    public override UIntPtr ToUIntPtr(){
+      if(IntPtr.Size==4)
+        return new UIntPtr((uint)doubleValue);
+      return new UIntPtr((ulong)doubleValue);
+    }
+  }
+  private sealed class StringValue : Frame {
+    private string stringValue;
+    public StringValue(string value){
+      stringValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(string);
+    }
+    public override TypeCode GetTypeCode(){
+      // Reports Object even though the CLR type is string, so TypeCode-based dispatch doesn't
+      // treat it as TypeCode.String.
+      return TypeCode.Object;
+    }
+    public override Operand Clone(){
+      return new StringValue(stringValue);
+    }
+    public override object GetValue(){
+      return stringValue;
+    }
+    public override void SetValue(object value){
+      // Null is kept as null rather than converted, so ToBoolean can still tell it apart.
+      stringValue=value==null?null:Convert.ToString(value);
+    }
+    public override bool ToBoolean(){
+      // Truth depends only on whether a string is present, not on its content.
+      return stringValue!=null;
+    }
+    public override string ToString(){
+      return stringValue;
+    }
+  }
+  private sealed class Int16Value : Operand {
+    private short shortValue;
+    public Int16Value(short value){
+      shortValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(short);
+    }
+    public override Operand Clone(){
+      return new Int16Value(shortValue);
+    }
+    public override object GetValue(){
+      return shortValue;
+    }
+    public override void SetValue(object value){
+      shortValue=Convert.ToInt16(value);
+    }
+    /// <summary>
+    /// Widens to an Int32Value before arithmetic, so operations on small types run on int.
+    /// </summary>
+    public override Frame Promote(){
+      return new Int32Value(ToInt322());
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)shortValue;
+    }
+    public override byte ToByte(){
+      return(byte)shortValue;
+    }
+    public override short ToInt16(){
+      return shortValue;
+    }
+    public override ushort ToUInt16(){
+      return(ushort)shortValue;
+    }
+    public override int ToInt322(){
+      return shortValue;
+    }
+    /// <summary>
+    /// The short is sign-extended before reinterpretation, so -1 gives 4294967295.
+    /// </summary>
+    public override uint ToUInt32(){
+      return(uint)shortValue;
+    }
+  }
+  private sealed class UInt16Value : Operand {
+    private ushort ushortValue;
+    public UInt16Value(ushort value){
+      ushortValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(ushort);
+    }
+    public override Operand Clone(){
+      return new UInt16Value(ushortValue);
+    }
+    public override object GetValue(){
+      return ushortValue;
+    }
+    public override void SetValue(object value){
+      ushortValue=Convert.ToUInt16(value);
+    }
+    public override Frame Promote(){
+      return new Int32Value(ToInt322());
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)ushortValue;
+    }
+    public override byte ToByte(){
+      return(byte)ushortValue;
+    }
+    public override short ToInt16(){
+      // Values above 32767 wrap to negative. For example, 65535 gives -1.
+      return(short)ushortValue;
+    }
+    public override ushort ToUInt16(){
+      return ushortValue;
+    }
+    public override int ToInt322(){
+      return ushortValue;
+    }
+    public override uint ToUInt32(){
+      return ushortValue;
+    }
+  }
+  private sealed partial class BoolValue : Operand {
+    private bool boolValue;
+    public override Type GetClrType(){
+      return typeof(bool);
+    }
+    public override Operand Clone(){
+      return new BoolValue(boolValue);
+    }
+    public override object GetValue(){
+      return boolValue;
+    }
+    public override void SetValue(object value){
+      boolValue=Convert.ToBoolean(value);
+    }
+    public override Frame Promote(){
+      return new Int32Value(ToInt322());
+    }
+    public override int ToInt322(){
+      // False maps to 0 and true maps to 1.
+      if(!boolValue)return 0;
+      return 1;
+    }
+  }
+  private sealed partial class CharValue : Operand {
+    private char charValue;
+    public override Operand Clone(){
+      return new CharValue(charValue);
+    }
+    public override object GetValue(){
+      return charValue;
+    }
+    public override void SetValue(object value){
+      charValue=Convert.ToChar(value);
+    }
+    public override Frame Promote(){
+      return new Int32Value(ToInt322());
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)charValue;
+    }
+    public override byte ToByte(){
+      return(byte)charValue;
+    }
+    public override short ToInt16(){
+      // Characters above U+7FFF wrap to negative shorts. For example, U+FFFF gives -1.
+      return(short)charValue;
+    }
+    public override ushort ToUInt16(){
+      return charValue;
+    }
+    public override int ToInt322(){
+      return charValue;
+    }
+    public override uint ToUInt32(){
+      return charValue;
+    }
+  }
+  private sealed partial class ByteValue : Operand {
+    private byte byteValue;
+    public override Operand Clone(){
+      return new ByteValue(byteValue);
+    }
+    public override object GetValue(){
+      return byteValue;
+    }
+    public override void SetValue(object value){
+      byteValue=Convert.ToByte(value);
+    }
+    public override Frame Promote(){
+      return new Int32Value(ToInt322());
+    }
+    public override sbyte ToSByte(){
+      // Values above 127 wrap to negative. For example, 200 gives -56.
+      return(sbyte)byteValue;
+    }
+    public override byte ToByte(){
+      return byteValue;
+    }
+    public override short ToInt16(){
+      return byteValue;
+    }
+    public override ushort ToUInt16(){
+      return byteValue;
+    }
+    public override int ToInt322(){
+      return byteValue;
+    }
+    public override uint ToUInt32(){
+      return byteValue;
+    }
+  }
+  private sealed partial class SByteValue : Operand {
+    private sbyte sByteValue;
+    public override Operand Clone(){
+      return new SByteValue(sByteValue);
+    }
+    public override object GetValue(){
+      return sByteValue;
+    }
+    public override void SetValue(object value){
+      sByteValue=Convert.ToSByte(value);
+    }
+  }
+}
