@@ -178,82 +178,6 @@ public partial class Accessors {
 			}
 			return new System.UIntPtr((ulong)value);
 		}
-		/// <summary>
-		/// Unlike the To* members, this path checks ranges and throws OverflowException instead of
-		/// truncating.
-		/// </summary>
-		public override object ConvertTo(System.Type targetType, bool asUnsigned) {
-			if (targetType == typeof(System.IntPtr)) {
-				long value;
-				if (asUnsigned) {
-					value = checked((long)(ulong)this.longValue);
-				}
-				else {
-					value = this.longValue;
-				}
-				// On a 32-bit process the IntPtr constructor itself throws if the value lies
-				// outside the int range.
-				return new System.IntPtr(value);
-			}
-			if (targetType == typeof(System.UIntPtr)) {
-				ulong value2;
-				if (asUnsigned) {
-					value2 = (ulong)this.longValue;
-				}
-				else {
-					value2 = checked((ulong)this.longValue);
-				}
-				return new System.UIntPtr(value2);
-			}
-			switch (System.Type.GetTypeCode(targetType)) {
-				case System.TypeCode.SByte:
-					if (asUnsigned) {
-						return checked((sbyte)(ulong)this.longValue);
-					}
-					return checked((sbyte)this.longValue);
-				case System.TypeCode.Byte:
-					if (asUnsigned) {
-						return checked((byte)(ulong)this.longValue);
-					}
-					return checked((byte)this.longValue);
-				case System.TypeCode.Int16:
-					if (asUnsigned) {
-						return checked((short)(ulong)this.longValue);
-					}
-					return checked((short)this.longValue);
-				case System.TypeCode.UInt16:
-					if (asUnsigned) {
-						return checked((ushort)(uint)this.longValue);
-					}
-					return checked((ushort)this.longValue);
-				case System.TypeCode.Int32:
-					if (asUnsigned) {
-						return checked((int)(ulong)this.longValue);
-					}
-					return checked((int)this.longValue);
-				case System.TypeCode.UInt32:
-					if (asUnsigned) {
-						return checked((uint)(ulong)this.longValue);
-					}
-					return checked((uint)this.longValue);
-				case System.TypeCode.Int64:
-					if (asUnsigned) {
-						return checked((long)(ulong)this.longValue);
-					}
-					return this.longValue;
-				case System.TypeCode.UInt64:
-					if (asUnsigned) {
-						return (ulong)this.longValue;
-					}
-					return checked((ulong)this.longValue);
-				case System.TypeCode.Double:
-					if (asUnsigned) {
-						return (double)(ulong)this.longValue;
-					}
-					return (double)this.longValue;
-			}
-			throw new System.ArgumentException();
-		}
 	}
 	private sealed partial class FloatValue : Accessors.Frame {
 		private float floatValue;
@@ -328,45 +252,6 @@ public partial class Accessors {
 				value = (uint)this.floatValue;
 			}
 			return new System.UIntPtr(value);
-		}
-		/// <summary>
-		/// asUnsigned only changes the SByte and Int16 paths. For every other target the float is
-		/// converted directly, under an overflow check.
-		/// </summary>
-		public override object ConvertTo(System.Type targetType, bool asUnsigned) {
-			if (targetType == typeof(System.IntPtr)) {
-				return new System.IntPtr(checked((long)this.floatValue));
-			}
-			if (targetType == typeof(System.UIntPtr)) {
-				// Negative values throw OverflowException because of the checked conversion.
-				return new System.UIntPtr(checked((ulong)this.floatValue));
-			}
-			switch (System.Type.GetTypeCode(targetType)) {
-				case System.TypeCode.SByte:
-					if (asUnsigned) {
-						// Reading through uint first means any negative value throws, even -1.0f,
-						// which would fit in sbyte.
-						return checked((sbyte)(uint)this.floatValue);
-					}
-					return checked((sbyte)this.floatValue);
-				case System.TypeCode.Byte:
-					return checked((byte)this.floatValue);
-				case System.TypeCode.Int16:
-					if (asUnsigned) {
-						return checked((short)(uint)this.floatValue);
-					}
-					return checked((short)this.floatValue);
-				case System.TypeCode.UInt16:
-					return checked((ushort)this.floatValue);
-				case System.TypeCode.Int32:
-					return checked((int)this.floatValue);
-				case System.TypeCode.UInt32:
-					return checked((uint)this.floatValue);
-				case System.TypeCode.UInt64:
-					return checked((ulong)this.floatValue);
-			}
-			// Int64, Single, Double and all non-numeric targets reach this throw.
-			throw new System.ArgumentException();
 		}
 	}
 	private sealed partial class DoubleValue : Accessors.Frame {

@@ -3,53 +3,6 @@ using System.Reflection;
 
 public partial class Accessors
 {
-    sealed partial class DoubleValue : Frame
-    {
-        public override object ConvertTo(Type type, bool isUnsigned)
-        {
-            // IntPtr and UIntPtr report TypeCode.Object, so they are matched here before the
-            // switch. A checked cast throws OverflowException on values out of range and on NaN.
-            if (type == typeof(nint))
-                return new IntPtr(checked((long)DoubleData));
-            if (type == typeof(nuint))
-                return new UIntPtr(checked((ulong)DoubleData));
-
-            // Fractions are truncated toward zero before the range check, so 3.7 gives 3 and -0.5
-            // gives 0.
-            switch (Type.GetTypeCode(type))
-            {
-                case TypeCode.SByte:
-                    // With isUnsigned the value goes through uint first, and both casts are
-                    // checked. A negative value such as -1.0 throws at the uint step, and 200.0
-                    // throws at the sbyte step, so only 0 through 127 pass.
-                    if (isUnsigned)
-                        return checked((sbyte)(uint)DoubleData);
-                    return checked((sbyte)DoubleData);
-                case TypeCode.Byte:
-                    return checked((byte)DoubleData);
-                case TypeCode.Int16:
-                    if (isUnsigned)
-                        return checked((short)(uint)DoubleData);
-                    return checked((short)DoubleData);
-                case TypeCode.UInt16:
-                    return checked((ushort)DoubleData);
-                case TypeCode.Int32:
-                    return checked((int)DoubleData);
-                case TypeCode.UInt32:
-                    return checked((uint)DoubleData);
-                case TypeCode.Int64:
-                    return checked((long)DoubleData);
-                case TypeCode.UInt64:
-                    return checked((ulong)DoubleData);
-                case TypeCode.Double:
-                    return DoubleData;
-            }
-
-            // Any type code not listed here, Single among them, ends up here.
-            throw new ArgumentException();
-        }
-    }
-
     sealed partial class StringValue : Frame
     {
         string StringData;

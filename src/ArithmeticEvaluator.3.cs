@@ -1,7 +1,143 @@
 using System;
 
 public partial class ArithmeticEvaluator {
+  private abstract class Operand {
+    public abstract Type GetClrType();
+    public virtual TypeCode GetTypeCode(){
+      return Type.GetTypeCode(GetClrType());
+    }
+    public abstract Operand Clone();
+    public abstract object GetValue();
+    public abstract void SetValue(object value);
+    /// <summary>
+    /// The stack kind that IL loads this value as.
+    /// </summary>
+    public abstract Frame Promote();
+    public virtual Operand ToUnsignedValue(){
+      return this;
+    }
+    public virtual bool IsNull(){
+      return GetValue()==null;
+    }
+    public virtual bool ToBoolean(){
+      return Convert.ToBoolean(GetValue());
+    }
+    public virtual char ToChar(){
+      return Convert.ToChar(GetValue());
+    }
+    public virtual sbyte ToSByte(){
+      return Convert.ToSByte(GetValue());
+    }
+    public virtual byte ToByte(){
+      return Convert.ToByte(GetValue());
+    }
+    public virtual short ToInt16(){
+      return Convert.ToInt16(GetValue());
+    }
+    public virtual ushort ToUInt16(){
+      return Convert.ToUInt16(GetValue());
+    }
+    public virtual int ToInt322(){
+      return Convert.ToInt32(GetValue());
+    }
+    public virtual uint ToUInt32(){
+      return Convert.ToUInt32(GetValue());
+    }
+    public virtual long ToInt642(){
+      return Convert.ToInt64(GetValue());
+    }
+    public virtual ulong ToUInt64(){
+      return Convert.ToUInt64(GetValue());
+    }
+    public virtual float ToSingle(){
+      return Convert.ToSingle(GetValue());
+    }
+    public virtual double ToDouble(){
+      return Convert.ToDouble(GetValue());
+    }
+    public virtual IntPtr ToIntPtr(){
+      return new IntPtr(ToInt642());
+    }
+    public virtual UIntPtr ToUIntPtr(){
+      return new UIntPtr(ToUInt64());
+    }
+    public virtual unsafe void* ToPointer2(){
+      return ToIntPtr().ToPointer();
+    }
+    public virtual object ConvertTo(Type type,bool isUnsigned){
+      throw new ArgumentException();
+    }
+  }
+  private abstract class Frame : Operand {
+    public override Frame Promote(){
+      return this;
+    }
+  }
   private sealed partial class Int32Value : Frame {
+    private int intValue;
+    public Int32Value(int value){
+      intValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(int);
+    }
+    public override Operand ToUnsignedValue(){
+      // Reinterprets the bits, so -1 becomes uint.MaxValue.
+      return new UInt32Value((uint)intValue);
+    }
+    public override Operand Clone(){
+      return new Int32Value(intValue);
+    }
+    public override object GetValue(){
+      return intValue;
+    }
+    public override void SetValue(object value){
+      intValue=Convert.ToInt32(value);
+    }
+    public override bool ToBoolean(){
+      return intValue!=0;
+    }
+    public override char ToChar(){
+      return(char)intValue;
+    }
+    public override byte ToByte(){
+      return(byte)intValue;
+    }
+    public override sbyte ToSByte(){
+      return(sbyte)intValue;
+    }
+    public override short ToInt16(){
+      return(short)intValue;
+    }
+    public override int ToInt322(){
+      return intValue;
+    }
+    public override long ToInt642(){
+      return intValue;
+    }
+    public override ushort ToUInt16(){
+      return(ushort)intValue;
+    }
+    public override uint ToUInt32(){
+      return(uint)intValue;
+    }
+    public override ulong ToUInt64(){
+      return(ulong)intValue;
+    }
+    public override float ToSingle(){
+      return intValue;
+    }
+    public override double ToDouble(){
+      return intValue;
+    }
+    public override IntPtr ToIntPtr(){
+      return new IntPtr(intValue);
+    }
+    public override UIntPtr ToUIntPtr(){
+      if(UIntPtr.Size==4)
+        return new UIntPtr((uint)intValue);
+      return new UIntPtr((ulong)intValue);
+    }
     /// <summary>
     /// Converts the wrapped int to the requested type. When isUnsigned is set, the bits are read as
     /// a uint first, so -1 stands for 4294967295 and any target too small for that value throws
@@ -47,6 +183,12 @@ public partial class ArithmeticEvaluator {
   }
   private sealed partial class Int64Value : Frame {
     private long longValue;
+    public Int64Value(long value){
+      longValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(long);
+    }
     public override TypeCode GetTypeCode(){
       return TypeCode.Int64;
     }
@@ -114,6 +256,82 @@ public partial class ArithmeticEvaluator {
       if(UIntPtr.Size==4)
         return new UIntPtr((uint)longValue);
       return new UIntPtr((ulong)longValue);
+    }
+    /// <summary>
+    /// Unlike the To* members, this path checks ranges and throws OverflowException instead of
+    /// truncating.
+    /// </summary>
+    public override object ConvertTo(System.Type targetType, bool asUnsigned) {
+      if (targetType == typeof(System.IntPtr)) {
+        long value;
+        if (asUnsigned) {
+          value = checked((long)(ulong)this.longValue);
+        }
+        else {
+          value = this.longValue;
+        }
+        // On a 32-bit process the IntPtr constructor itself throws if the value lies
+        // outside the int range.
+        return new System.IntPtr(value);
+      }
+      if (targetType == typeof(System.UIntPtr)) {
+        ulong value2;
+        if (asUnsigned) {
+          value2 = (ulong)this.longValue;
+        }
+        else {
+          value2 = checked((ulong)this.longValue);
+        }
+        return new System.UIntPtr(value2);
+      }
+      switch (System.Type.GetTypeCode(targetType)) {
+        case System.TypeCode.SByte:
+          if (asUnsigned) {
+            return checked((sbyte)(ulong)this.longValue);
+          }
+          return checked((sbyte)this.longValue);
+        case System.TypeCode.Byte:
+          if (asUnsigned) {
+            return checked((byte)(ulong)this.longValue);
+          }
+          return checked((byte)this.longValue);
+        case System.TypeCode.Int16:
+          if (asUnsigned) {
+            return checked((short)(ulong)this.longValue);
+          }
+          return checked((short)this.longValue);
+        case System.TypeCode.UInt16:
+          if (asUnsigned) {
+            return checked((ushort)(uint)this.longValue);
+          }
+          return checked((ushort)this.longValue);
+        case System.TypeCode.Int32:
+          if (asUnsigned) {
+            return checked((int)(ulong)this.longValue);
+          }
+          return checked((int)this.longValue);
+        case System.TypeCode.UInt32:
+          if (asUnsigned) {
+            return checked((uint)(ulong)this.longValue);
+          }
+          return checked((uint)this.longValue);
+        case System.TypeCode.Int64:
+          if (asUnsigned) {
+            return checked((long)(ulong)this.longValue);
+          }
+          return this.longValue;
+        case System.TypeCode.UInt64:
+          if (asUnsigned) {
+            return (ulong)this.longValue;
+          }
+          return checked((ulong)this.longValue);
+        case System.TypeCode.Double:
+          if (asUnsigned) {
+            return (double)(ulong)this.longValue;
+          }
+          return (double)this.longValue;
+      }
+      throw new System.ArgumentException();
     }
   }
   private sealed class FloatValue : Frame {
@@ -187,6 +405,47 @@ public partial class ArithmeticEvaluator {
         return new UIntPtr((uint)floatValue);
       return new UIntPtr((ulong)floatValue);
     }
+    /// <summary>
+    /// asUnsigned only changes the SByte and Int16 paths. For every other target the float is
+    /// converted directly, under an overflow check.
+    /// </summary>
+    public override object ConvertTo(System.Type targetType, bool asUnsigned) {
+      if (targetType == typeof(System.IntPtr)) {
+        return new System.IntPtr(checked((long)this.floatValue));
+      }
+      if (targetType == typeof(System.UIntPtr)) {
+        // Negative values throw OverflowException because of the checked conversion.
+        return new System.UIntPtr(checked((ulong)this.floatValue));
+      }
+      switch (System.Type.GetTypeCode(targetType)) {
+        case System.TypeCode.SByte:
+          if (asUnsigned) {
+            // Reading through uint first means any negative value throws, even -1.0f,
+            // which would fit in sbyte.
+            return checked((sbyte)(uint)this.floatValue);
+          }
+          return checked((sbyte)this.floatValue);
+        case System.TypeCode.Byte:
+          return checked((byte)this.floatValue);
+        case System.TypeCode.Int16:
+          if (asUnsigned) {
+            return checked((short)(uint)this.floatValue);
+          }
+          return checked((short)this.floatValue);
+        case System.TypeCode.UInt16:
+          return checked((ushort)this.floatValue);
+        case System.TypeCode.Int32:
+          return checked((int)this.floatValue);
+        case System.TypeCode.UInt32:
+          return checked((uint)this.floatValue);
+        case System.TypeCode.Int64:
+          return checked((long)this.floatValue);
+        case System.TypeCode.UInt64:
+          return checked((ulong)this.floatValue);
+      }
+      // Single, Double and all non-numeric targets reach this throw.
+      throw new System.ArgumentException();
+    }
   }
   private sealed class DoubleValue : Frame {
     private double doubleValue;
@@ -255,6 +514,49 @@ public partial class ArithmeticEvaluator {
       if(IntPtr.Size==4)
         return new UIntPtr((uint)doubleValue);
       return new UIntPtr((ulong)doubleValue);
+    }
+    public override object ConvertTo(Type type, bool isUnsigned)
+    {
+      // IntPtr and UIntPtr report TypeCode.Object, so they are matched here before the
+      // switch. A checked cast throws OverflowException on values out of range and on NaN.
+      if (type == typeof(nint))
+        return new IntPtr(checked((long)doubleValue));
+      if (type == typeof(nuint))
+        return new UIntPtr(checked((ulong)doubleValue));
+
+      // Fractions are truncated toward zero before the range check, so 3.7 gives 3 and -0.5
+      // gives 0.
+      switch (Type.GetTypeCode(type))
+      {
+        case TypeCode.SByte:
+          // With isUnsigned the value goes through uint first, and both casts are
+          // checked. A negative value such as -1.0 throws at the uint step, and 200.0
+          // throws at the sbyte step, so only 0 through 127 pass.
+          if (isUnsigned)
+            return checked((sbyte)(uint)doubleValue);
+          return checked((sbyte)doubleValue);
+        case TypeCode.Byte:
+          return checked((byte)doubleValue);
+        case TypeCode.Int16:
+          if (isUnsigned)
+            return checked((short)(uint)doubleValue);
+          return checked((short)doubleValue);
+        case TypeCode.UInt16:
+          return checked((ushort)doubleValue);
+        case TypeCode.Int32:
+          return checked((int)doubleValue);
+        case TypeCode.UInt32:
+          return checked((uint)doubleValue);
+        case TypeCode.Int64:
+          return checked((long)doubleValue);
+        case TypeCode.UInt64:
+          return checked((ulong)doubleValue);
+        case TypeCode.Double:
+          return doubleValue;
+      }
+
+      // Any type code not listed here, Single among them, ends up here.
+      throw new ArgumentException();
     }
   }
   private sealed class StringValue : Frame {
@@ -375,6 +677,9 @@ public partial class ArithmeticEvaluator {
   }
   private sealed partial class BoolValue : Operand {
     private bool boolValue;
+    public BoolValue(bool value){
+      boolValue=value;
+    }
     public override Type GetClrType(){
       return typeof(bool);
     }
@@ -398,6 +703,12 @@ public partial class ArithmeticEvaluator {
   }
   private sealed partial class CharValue : Operand {
     private char charValue;
+    public CharValue(char value){
+      charValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(char);
+    }
     public override Operand Clone(){
       return new CharValue(charValue);
     }
@@ -432,6 +743,12 @@ public partial class ArithmeticEvaluator {
   }
   private sealed partial class ByteValue : Operand {
     private byte byteValue;
+    public ByteValue(byte value){
+      byteValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(byte);
+    }
     public override Operand Clone(){
       return new ByteValue(byteValue);
     }
@@ -466,6 +783,12 @@ public partial class ArithmeticEvaluator {
   }
   private sealed partial class SByteValue : Operand {
     private sbyte sByteValue;
+    public SByteValue(sbyte value){
+      sByteValue=value;
+    }
+    public override Type GetClrType(){
+      return typeof(sbyte);
+    }
     public override Operand Clone(){
       return new SByteValue(sByteValue);
     }

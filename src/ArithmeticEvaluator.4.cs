@@ -6,7 +6,7 @@ public partial class ArithmeticEvaluator
         /// <summary>
         /// Sign-extends to the 32-bit stack kind: -1 stays -1, not 255.
         /// </summary>
-        public override Frame ToStackValue() {
+        public override Frame Promote() {
             return new Int32Value(ToInt322());
         }
 
@@ -38,6 +38,12 @@ public partial class ArithmeticEvaluator
     private sealed partial class UInt32Value : Operand
     {
         private uint uint32Value;
+        public UInt32Value(uint value) {
+            uint32Value = value;
+        }
+
+        public override System.Type GetClrType() { return typeof(uint); }
+
         public override Operand Clone() {
             return new UInt32Value(uint32Value);
         }
@@ -52,7 +58,7 @@ public partial class ArithmeticEvaluator
             uint32Value = System.Convert.ToUInt32(value);
         }
 
-        public override Frame ToStackValue() {
+        public override Frame Promote() {
             // The stack kind is signed 32-bit, so values above int.MaxValue become negative:
             // 0x80000000 becomes int.MinValue.
             return new Int32Value(ToInt322());
@@ -84,6 +90,12 @@ public partial class ArithmeticEvaluator
     private sealed partial class UInt64Value : Operand
     {
         private ulong uint64Value;
+        public UInt64Value(ulong value) {
+            uint64Value = value;
+        }
+
+        public override System.Type GetClrType() { return typeof(ulong); }
+
         public override Operand Clone() {
             return new UInt64Value(uint64Value);
         }
@@ -98,7 +110,7 @@ public partial class ArithmeticEvaluator
             uint64Value = System.Convert.ToUInt64(value);
         }
 
-        public override Frame ToStackValue() {
+        public override Frame Promote() {
             // Widens to the signed 64-bit stack kind, so 0xFFFFFFFFFFFFFFFF is pushed as -1.
             return new Int64Value(ToInt642());
         }
@@ -166,6 +178,11 @@ public partial class ArithmeticEvaluator
         private object boxedValue;
         private System.Type valueType;
         private Operand innerValue;
+        public PointerValue(object value, System.Type type) {
+            valueType = type;
+            SetValue(value);
+        }
+
         private static unsafe Operand FromObject(object value) {
             // A null boxed pointer becomes zero instead of reaching Pointer.Unbox, so
             // SetValue(null) leaves a usable zero inner value while ToBoolean reports false.
@@ -266,6 +283,12 @@ public partial class ArithmeticEvaluator
     private sealed partial class StructValue : Frame
     {
         private object structValue;
+        public StructValue(object value) {
+            structValue = value;
+        }
+
+        public override System.Type GetClrType() { return typeof(System.ValueType); }
+
         public override Operand Clone() {
             return new StructValue(structValue);
         }
@@ -287,6 +310,12 @@ public partial class ArithmeticEvaluator
     private sealed partial class ArrayValue : Frame
     {
         private System.Array arrayValue;
+        public ArrayValue(System.Array value) {
+            arrayValue = value;
+        }
+
+        public override System.Type GetClrType() { return typeof(System.Array); }
+
         public override Operand Clone() { return new ArrayValue(arrayValue); }
 
         public override object GetValue() {
@@ -316,6 +345,10 @@ public partial class ArithmeticEvaluator
     private sealed partial class ValueWrapper : BaseValue
     {
         private Operand wrapped;
+        public ValueWrapper(Operand value) {
+            wrapped = value;
+        }
+
         public override System.Type GetClrType() {
             return wrapped.GetClrType();
         }
@@ -342,6 +375,11 @@ public partial class ArithmeticEvaluator
     {
         private Operand first;
         private Operand second;
+        public BinaryOperand(Operand left, Operand right) {
+            first = left;
+            second = right;
+        }
+
         public override System.Type GetClrType() {
             return first.GetClrType();
         }
@@ -400,6 +438,11 @@ public partial class ArithmeticEvaluator
     {
         private System.Array array;
         private int index;
+        public ArrayElementRef(System.Array owner, int position) {
+            array = owner;
+            index = position;
+        }
+
         public override System.Type GetClrType() {
             // The element type comes from the array's runtime type, so a string[] holding objects
             // still reports string.
@@ -424,6 +467,10 @@ public partial class ArithmeticEvaluator
     private sealed partial class MethodRef : Frame
     {
         private System.Reflection.MethodBase method;
+        public MethodRef(System.Reflection.MethodBase value) {
+            method = value;
+        }
+
         public override System.Type GetClrType() { return typeof(System.Reflection.MethodBase); }
 
         public override Operand Clone() {
@@ -656,6 +703,11 @@ public partial class ArithmeticEvaluator
     {
         private System.Enum enumValue;
         private Operand inner;
+        public EnumValue(System.Enum value) {
+            enumValue = value;
+            inner = FromEnum(enumValue);
+        }
+
         private static Operand FromEnum(System.Enum value) {
             // Enums go to the stack kind of their underlying type. Unsigned types up to 32 bits
             // keep their bit pattern, so a uint enum of 0xFFFFFFFF becomes Int32Value(-1), and
@@ -697,5 +749,66 @@ public partial class ArithmeticEvaluator
         }
 
         public override object GetValue() { return enumValue; }
+
+        public override void SetValue(object value) {
+            enumValue = (System.Enum) value;
+            inner = FromEnum(enumValue);
+        }
+
+        public override bool ToBoolean() {
+            return inner.ToBoolean();
+        }
+
+        public override sbyte ToSByte() {
+            return inner.ToSByte();
+        }
+
+        public override short ToInt16() {
+            return inner.ToInt16();
+        }
+
+        public override int ToInt322() {
+            return inner.ToInt322();
+        }
+
+        public override long ToInt642() {
+            return inner.ToInt642();
+        }
+
+        public override byte ToByte() {
+            return inner.ToByte();
+        }
+
+        public override ushort ToUInt16() {
+            return inner.ToUInt16();
+        }
+
+        public override uint ToUInt32() {
+            return inner.ToUInt32();
+        }
+
+        public override ulong ToUInt64() {
+            return inner.ToUInt64();
+        }
+
+        public override float ToSingle() {
+            return inner.ToSingle();
+        }
+
+        public override double ToDouble() {
+            return inner.ToDouble();
+        }
+
+        public override System.IntPtr ToIntPtr() {
+            return inner.ToIntPtr();
+        }
+
+        public override System.UIntPtr ToUIntPtr() {
+            return inner.ToUIntPtr();
+        }
+
+        public override object ConvertTo(System.Type type, bool checkOverflow) {
+            return inner.ConvertTo(type, checkOverflow);
+        }
     }
 }

@@ -346,4 +346,17 @@ public partial class ArithmeticEvaluator
 
         throw new InvalidOperationException();
     }
+
+    /// <summary>The one type code that two operands are combined under.</summary>
+    private static TypeCode CompareTypeCodes(Operand e, Operand s)
+    {
+        TypeCode a = e.GetTypeCode(), b = s.GetTypeCode();
+
+        if (a == TypeCode.Object || b == TypeCode.Object)
+            return TypeCode.Object;
+
+        // Int32 < UInt32 < Int64 < UInt64 < Single < Double is TypeCode's own order, so the wider
+        // code wins: a pointer (UInt32 or UInt64) with an int stays a pointer.
+        return a > b ? a : b;
+    }
 }
