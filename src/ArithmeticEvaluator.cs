@@ -1,9 +1,185 @@
 using System;
 using System.Reflection;
+using System.Reflection.Emit;
 using RT = System.IntPtr;
 
 public partial class ArithmeticEvaluator
 {
+    /// <summary>
+    /// Runs one IL arithmetic, comparison or conversion instruction on its operands and returns
+    /// the value that it pushes.
+    /// </summary>
+    public object Evaluate(OpCode opCode, params object[] operands)
+    {
+        // Each operand is loaded as IL loads it: made into its value kind, then promoted to its
+        // stack kind.
+        var values = new Frame[operands.Length];
+
+        for (int i = 0; i < operands.Length; i++)
+            values[i] = CreateOperand(operands[i]).Promote();
+
+        // The .ovf forms check for overflow, and the .un forms read their operands as unsigned.
+        var ovf = opCode.Name.Contains(".ovf");
+        var un = opCode.Name.EndsWith(".un");
+
+        switch (opCode.Name)
+        {
+            case "sub":
+            case "sub.ovf":
+            case "sub.ovf.un":
+                return Subtract(values[0], values[1], ovf, un).GetValue();
+            case "mul":
+            case "mul.ovf":
+            case "mul.ovf.un":
+                return Multiply(values[0], values[1], ovf, un).GetValue();
+            case "div":
+            case "div.un":
+                return Divide(values[0], values[1], un).GetValue();
+            case "rem":
+            case "rem.un":
+                return Remainder(values[0], values[1], un).GetValue();
+            case "and":
+                return BitwiseAnd(values[0], values[1]).GetValue();
+            case "or":
+                return BitwiseOr(values[0], values[1]).GetValue();
+            case "xor":
+                return ExclusiveOr(values[0], values[1]).GetValue();
+            case "not":
+                return BitwiseNot(values[0]).GetValue();
+            case "neg":
+                return Negate(values[0]).GetValue();
+            case "shl":
+                return ShiftLeft(values[0], values[1]).GetValue();
+            case "shr":
+            case "shr.un":
+                return ShiftRight(values[0], values[1], un).GetValue();
+
+            // The last argument answers only for operands that no type branch of CompareTo takes:
+            // it makes ceq, cgt and clt false, and cgt.un and clt.un true.
+            case "ceq":
+                return CompareTo(values[0], values[1], false, 1) == 0 ? 1 : 0;
+            case "cgt":
+                return CompareTo(values[0], values[1], false, 0) > 0 ? 1 : 0;
+            case "cgt.un":
+                return CompareTo(values[0], values[1], true, 1) > 0 ? 1 : 0;
+            case "clt":
+                return CompareTo(values[0], values[1], false, 0) < 0 ? 1 : 0;
+            case "clt.un":
+                return CompareTo(values[0], values[1], true, -1) < 0 ? 1 : 0;
+
+            case "conv.i1":
+                return values[0].ToSByte();
+            case "conv.u1":
+                return values[0].ToByte();
+            case "conv.i2":
+                return values[0].ToInt16();
+            case "conv.u2":
+                return values[0].ToUInt16();
+            case "conv.i4":
+                return values[0].ToInt322();
+            case "conv.u4":
+                return values[0].ToUInt32();
+            case "conv.i8":
+                return values[0].ToInt642();
+            case "conv.u8":
+                return values[0].ToUInt64();
+            case "conv.r4":
+                return values[0].ToSingle();
+            case "conv.r8":
+                return values[0].ToDouble();
+            case "conv.i":
+                return values[0].ToIntPtr();
+            case "conv.u":
+                return values[0].ToUIntPtr();
+            case "conv.r.un":
+                return values[0].ConvertTo(typeof(double), true);
+            case "conv.ovf.i1":
+            case "conv.ovf.i1.un":
+                return values[0].ConvertTo(typeof(sbyte), un);
+            case "conv.ovf.u1":
+            case "conv.ovf.u1.un":
+                return values[0].ConvertTo(typeof(byte), un);
+            case "conv.ovf.i2":
+            case "conv.ovf.i2.un":
+                return values[0].ConvertTo(typeof(short), un);
+            case "conv.ovf.u2":
+            case "conv.ovf.u2.un":
+                return values[0].ConvertTo(typeof(ushort), un);
+            case "conv.ovf.i4":
+            case "conv.ovf.i4.un":
+                return values[0].ConvertTo(typeof(int), un);
+            case "conv.ovf.u4":
+            case "conv.ovf.u4.un":
+                return values[0].ConvertTo(typeof(uint), un);
+            case "conv.ovf.i8":
+            case "conv.ovf.i8.un":
+                return values[0].ConvertTo(typeof(long), un);
+            case "conv.ovf.u8":
+            case "conv.ovf.u8.un":
+                return values[0].ConvertTo(typeof(ulong), un);
+            case "conv.ovf.i":
+            case "conv.ovf.i.un":
+                return values[0].ConvertTo(typeof(IntPtr), un);
+            case "conv.ovf.u":
+            case "conv.ovf.u.un":
+                return values[0].ConvertTo(typeof(UIntPtr), un);
+        }
+
+        // Reached for instructions with no rule here, add among them.
+        throw new InvalidOperationException();
+    }
+
+    /// <summary>Makes an operand into its value kind.</summary>
+    private static unsafe Operand CreateOperand(object value)
+    {
+        switch (value)
+        {
+            case Enum e:
+                return new EnumValue(e);
+            case int i:
+                return new Int32Value(i);
+            case long l:
+                return new Int64Value(l);
+            case float f:
+                return new FloatValue(f);
+            case double d:
+                return new DoubleValue(d);
+            case short i16:
+                return new Int16Value(i16);
+            case ushort u16:
+                return new UInt16Value(u16);
+            case bool b:
+                return new BoolValue(b);
+            case char c:
+                return new CharValue(c);
+            case byte u8:
+                return new ByteValue(u8);
+            case sbyte i8:
+                return new SByteValue(i8);
+            case uint u32:
+                return new UInt32Value(u32);
+            case ulong u64:
+                return new UInt64Value(u64);
+            case string text:
+                return new StringValue(text);
+            case IntPtr p:
+                return new IntPtrValue(p);
+            case UIntPtr up:
+                return new NativeUIntValue(up);
+            case Array a:
+                return new ArrayValue(a);
+            case Pointer _:
+                // A boxed pointer doesn't tell its own type.
+                return new PointerValue(value, typeof(void*));
+            case MethodBase m:
+                return new MethodRef(m);
+            case ValueType _:
+                return new StructValue(value);
+            default:
+                return new ObjectValue(value);
+        }
+    }
+
     /// <summary>Subtracts two values, optionally throwing when the result overflows.</summary>
     private unsafe Operand Subtract(Operand e, Operand s, bool checked_, bool un)
     {
