@@ -82,7 +82,7 @@ public partial class ArithmeticEvaluator
             case "conv.i8":
                 return values[0].ToInt642();
             case "conv.u8":
-                return values[0].ToUInt64();
+                return values[0].ToUnsignedValue().ToUInt64();
             case "conv.r4":
                 return values[0].ToSingle();
             case "conv.r8":
@@ -90,7 +90,7 @@ public partial class ArithmeticEvaluator
             case "conv.i":
                 return values[0].ToIntPtr();
             case "conv.u":
-                return values[0].ToUIntPtr();
+                return values[0].ToUnsignedValue().ToUIntPtr();
             case "conv.r.un":
                 return values[0].ConvertTo(typeof(double), true);
             case "conv.ovf.i1":

@@ -91,6 +91,7 @@ public class EvaluateTests
         Assert.Equal<object>(uint.MaxValue, evaluator.Evaluate(OpCodes.Conv_U4, -1));
         Assert.Equal<object>(-3L, evaluator.Evaluate(OpCodes.Conv_I8, -3.9));
         Assert.Equal<object>(ulong.MaxValue, evaluator.Evaluate(OpCodes.Conv_U8, -1L));
+        Assert.Equal<object>(4294967295UL, evaluator.Evaluate(OpCodes.Conv_U8, -1));
         Assert.Equal<object>(3f, evaluator.Evaluate(OpCodes.Conv_R4, 3));
         Assert.Equal<object>(2.5, evaluator.Evaluate(OpCodes.Conv_R8, 2.5f));
         Assert.Equal<object>((IntPtr)7, evaluator.Evaluate(OpCodes.Conv_I, 7L));
