@@ -269,9 +269,7 @@ public partial class Accessors {
 			return this.DoubleData;
 		}
 		public override void SetValue(object obj) {
-			// This is an unbox, so it needs a boxed double exactly. A boxed int or float throws
-			// InvalidCastException, unlike the Convert-based setters.
-			this.DoubleData = (double)obj;
+			this.DoubleData = System.Convert.ToDouble(obj);
 		}
 		public override bool ToBoolean() {
 			return System.Convert.ToBoolean(this.DoubleData);

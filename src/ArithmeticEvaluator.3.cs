@@ -173,7 +173,7 @@ public partial class ArithmeticEvaluator {
         // signed, it is sign-extended.
         return isUnsigned?(long)(uint)intValue:intValue;
        case TypeCode.UInt64:
-        return isUnsigned?(uint)intValue:checked((uint)intValue);
+        return isUnsigned?(ulong)(uint)intValue:checked((ulong)intValue);
        case TypeCode.Double:
         return isUnsigned?(double)(uint)intValue:intValue;
       }
@@ -465,9 +465,7 @@ public partial class ArithmeticEvaluator {
       return doubleValue;
     }
     public override void SetValue(object value){
-      // This unboxes directly, so only a boxed double is accepted. Any other boxed type throws
-      // InvalidCastException, unlike the Convert-based setters.
-      doubleValue=(double)value;
+      doubleValue=Convert.ToDouble(value);
     }
     public override bool ToBoolean(){
       return Convert.ToBoolean(doubleValue);

@@ -270,9 +270,9 @@ public partial class ArithmeticEvaluator
         }
 
         public override unsafe void* ToPointer2() {
-            // This unboxes the stored pointer again instead of going through innerValue, so a null
-            // boxedValue reaches Pointer.Unbox directly here.
-            return System.Reflection.Pointer.Unbox(boxedValue);
+            // Goes through innerValue like the other conversions, so a null boxedValue gives a null
+            // pointer.
+            return innerValue.ToPointer2();
         }
 
         public override object ConvertTo(System.Type type, bool checkOverflow) {

@@ -364,7 +364,7 @@ public partial class ArithmeticEvaluator
 
                 float c = a * b;
 
-                return new DoubleValue(c);
+                return new FloatValue(c);
             }
 
             case TypeCode.Double: {

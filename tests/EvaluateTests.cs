@@ -27,6 +27,7 @@ public class EvaluateTests
         Assert.Equal<object>(42, evaluator.Evaluate(OpCodes.Mul, 6, 7));
         Assert.Equal<object>(1L << 40, evaluator.Evaluate(OpCodes.Mul, 1L << 20, 1L << 20));
         Assert.Equal<object>(6.0, evaluator.Evaluate(OpCodes.Mul, 1.5, 4.0));
+        Assert.Equal<object>(6f, evaluator.Evaluate(OpCodes.Mul, 1.5f, 4f));
     }
 
     [Fact]
@@ -106,9 +107,11 @@ public class EvaluateTests
         Assert.Equal<object>(3, evaluator.Evaluate(OpCodes.Conv_Ovf_I4, 3.7));
         Assert.Equal<object>(2L, evaluator.Evaluate(OpCodes.Conv_Ovf_I8, 2.5f));
         Assert.Equal<object>((IntPtr)(-1), evaluator.Evaluate(OpCodes.Conv_Ovf_I, -1));
+        Assert.Equal<object>(5UL, evaluator.Evaluate(OpCodes.Conv_Ovf_U8, 5));
         // The .un forms read the operand as unsigned: -1 is 4294967295.
         Assert.Equal<object>(4294967295L, evaluator.Evaluate(OpCodes.Conv_Ovf_I8_Un, -1));
         Assert.Equal<object>(ulong.MaxValue, evaluator.Evaluate(OpCodes.Conv_Ovf_U8_Un, -1L));
+        Assert.Equal<object>(4294967295UL, evaluator.Evaluate(OpCodes.Conv_Ovf_U8_Un, -1));
         Assert.Equal<object>(4294967295.0, evaluator.Evaluate(OpCodes.Conv_R_Un, -1));
     }
 
