@@ -81,9 +81,9 @@ public partial class Accessors {
 					return (long)this.intValue;
 				case System.TypeCode.UInt64:
 					if (asUnsigned) {
-						return (uint)this.intValue;
+						return (ulong)(uint)this.intValue;
 					}
-					return checked((uint)this.intValue);
+					return checked((ulong)this.intValue);
 				case System.TypeCode.Double:
 					if (asUnsigned) {
 						// -1 becomes 4294967295.0 here and -1.0 on the signed path.

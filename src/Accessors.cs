@@ -129,7 +129,7 @@ public partial class Accessors
                 float x, y;
                 x = (isUnsigned ? left.Unwrap() : left).ToSingle();
                 y = (isUnsigned ? right.Unwrap() : right).ToSingle();
-                return new DoubleValue(x * y);
+                return new FloatValue(x * y);
             }
             case TypeCode.Double:
             {
