@@ -15,8 +15,8 @@ public partial class Accessors
                 break;
             case TypeCode.Int64:
                 {
-                    var A = X.ToInt642();
-                    var B = Y.ToInt642();
+                    var A = X.ToInt64();
+                    var B = Y.ToInt64();
                     R = new LongValue(A | B);
                 }
                 break;
@@ -57,8 +57,8 @@ public partial class Accessors
                 break;
             case TypeCode.Int64:
                 {
-                    var A = X.ToInt642();
-                    var B = Y.ToInt642();
+                    var A = X.ToInt64();
+                    var B = Y.ToInt64();
                     R = new LongValue(A & B);
                 }
                 break;
@@ -131,8 +131,8 @@ public partial class Accessors
                 var B = Y.ToUInt64();
                 R = A.CompareTo(B);
             } else {
-                var A = X.ToInt642();
-                var B = Y.ToInt642();
+                var A = X.ToInt64();
+                var B = Y.ToInt64();
                 R = A.CompareTo(B);
             }
         }
@@ -168,7 +168,7 @@ public partial class Accessors
                 R = new IntValue(~X.ToInt32());
                 break;
             case TypeCode.Int64:
-                R = new LongValue(~X.ToInt642());
+                R = new LongValue(~X.ToInt64());
                 break;
             default:
                 throw new InvalidOperationException();
@@ -184,7 +184,7 @@ public partial class Accessors
                 R = new IntValue(-X.ToInt32());
                 break;
             case TypeCode.Int64:
-                R = new LongValue(-X.ToInt642());
+                R = new LongValue(-X.ToInt64());
                 break;
             case TypeCode.Single:
                 R = new FloatValue(-X.ToSingle());
@@ -231,7 +231,7 @@ public partial class Accessors
                         // unchanged.
                         R = new LongValue((long)(A >> (B & (64 - 1))));
                     } else {
-                        var A = X.ToInt642();
+                        var A = X.ToInt64();
                         var B = Y.ToInt32();
                         R = new LongValue(A >> (B & (64 - 1)));
                     }
@@ -258,7 +258,7 @@ public partial class Accessors
                 break;
             case TypeCode.Int64:
                 {
-                    var A = X.ToInt642();
+                    var A = X.ToInt64();
                     var B = Y.ToInt32();
                     // The count is masked to 0..63, the same as in the right shift.
                     R = new LongValue(A << (B & (64 - 1)));

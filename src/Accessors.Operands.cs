@@ -529,7 +529,7 @@ public partial class Accessors
         /// </summary>
         public override Frame AsObjectValue()
         {
-            return new LongValue(ToInt642());
+            return new LongValue(ToInt64());
         }
 
         public override sbyte ToSByte()
@@ -565,7 +565,7 @@ public partial class Accessors
         /// <summary>
         /// Unchecked bit reinterpretation rather than a range-checked conversion.
         /// </summary>
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)ULongData;
         }
@@ -706,9 +706,9 @@ public partial class Accessors
             return InnerValue.ToInt32();
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
-            return InnerValue.ToInt642();
+            return InnerValue.ToInt64();
         }
 
         public override byte ToByte()

@@ -135,7 +135,7 @@ public partial class Accessors {
 		public override int ToInt32() {
 			return (int)this.longValue;
 		}
-		public override long ToInt642() {
+		public override long ToInt64() {
 			return this.longValue;
 		}
 		public override ushort ToUInt16() {
@@ -209,7 +209,7 @@ public partial class Accessors {
 		public override int ToInt32() {
 			return (int)this.floatValue;
 		}
-		public override long ToInt642() {
+		public override long ToInt64() {
 			return (long)this.floatValue;
 		}
 		public override char ToChar() {
@@ -283,7 +283,7 @@ public partial class Accessors {
 		public override int ToInt32() {
 			return (int)this.DoubleData;
 		}
-		public override long ToInt642() {
+		public override long ToInt64() {
 			return (long)this.DoubleData;
 		}
 		public override char ToChar() {

@@ -70,8 +70,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    var a = left.ToInt642();
-                    var b = right.ToInt642();
+                    var a = left.ToInt64();
+                    var b = right.ToInt64();
                     x = checkOverflow ? checked(a - b) : a - b;
                 }
 
@@ -88,8 +88,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    var a = left.ToInt642();
-                    var b = right.ToInt642();
+                    var a = left.ToInt64();
+                    var b = right.ToInt64();
                     x = checkOverflow ? checked(a - b) : a - b;
                 }
 
@@ -172,8 +172,8 @@ public partial class Accessors
                 else
                 {
                     long x, y;
-                    x = left.ToInt642();
-                    y = right.ToInt642();
+                    x = left.ToInt64();
+                    y = right.ToInt64();
                     r = checkOverflow ? checked(x * y) : x * y;
                 }
 
@@ -233,8 +233,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    var x = left.ToInt642();
-                    var y = right.ToInt642();
+                    var x = left.ToInt64();
+                    var y = right.ToInt64();
                     return new LongValue(x / y);
                 }
             }
@@ -273,8 +273,8 @@ public partial class Accessors
                 }
                 else
                 {
-                    var x = left.ToInt642();
-                    var y = right.ToInt642();
+                    var x = left.ToInt64();
+                    var y = right.ToInt64();
                     return new LongValue(x % y);
                 }
         }
@@ -288,7 +288,7 @@ public partial class Accessors
         switch (t)
         {
             case TypeCode.Int64:
-                return new LongValue(left.ToInt642() ^ right.ToInt642());
+                return new LongValue(left.ToInt64() ^ right.ToInt64());
             case TypeCode.Single:
                 return new FloatValue(System.IntPtr.Size == 4 ? float.NaN : 0f);
             case TypeCode.Double:

@@ -7,9 +7,9 @@ public partial class ArithmeticEvaluator
         switch (CompareTypeCodes(left, right))
         {
             case TypeCode.Int32:
-                return new Int32Value(left.ToInt322() | right.ToInt322());
+                return new Int32Value(left.ToInt32() | right.ToInt32());
             case TypeCode.Int64:
-                return new Int64Value(left.ToInt642() | right.ToInt642());
+                return new Int64Value(left.ToInt64() | right.ToInt64());
             case TypeCode.Single:
                 // OR on float operands yields no bit pattern: the result is NaN when IntPtr.Size
                 // is 4 and 0 otherwise, so the outcome depends on the process bitness.
@@ -26,9 +26,9 @@ public partial class ArithmeticEvaluator
         switch (CompareTypeCodes(left, right))
         {
             case TypeCode.Int32:
-                return new Int32Value(left.ToInt322() & right.ToInt322());
+                return new Int32Value(left.ToInt32() & right.ToInt32());
             case TypeCode.Int64:
-                return new Int64Value(left.ToInt642() & right.ToInt642());
+                return new Int64Value(left.ToInt64() & right.ToInt64());
             case TypeCode.Single:
                 // Same bitness-dependent placeholder as in BitwiseOr: NaN when IntPtr.Size is 4,
                 // otherwise 0.
@@ -89,7 +89,7 @@ public partial class ArithmeticEvaluator
             }
             else
             {
-                result = left.ToInt642().CompareTo(right.ToInt642());
+                result = left.ToInt64().CompareTo(right.ToInt64());
             }
         }
         else if (leftType == TypeCode.Int32 || rightType == TypeCode.Int32)
@@ -100,7 +100,7 @@ public partial class ArithmeticEvaluator
             }
             else
             {
-                result = left.ToInt322().CompareTo(right.ToInt322());
+                result = left.ToInt32().CompareTo(right.ToInt32());
             }
         }
 
@@ -123,12 +123,12 @@ public partial class ArithmeticEvaluator
         TypeCode typeCode = value.GetTypeCode();
         if (typeCode == TypeCode.Int32)
         {
-            return new Int32Value(~value.ToInt322());
+            return new Int32Value(~value.ToInt32());
         }
 
         if (typeCode == TypeCode.Int64)
         {
-            return new Int64Value(~value.ToInt642());
+            return new Int64Value(~value.ToInt64());
         }
 
         throw new InvalidOperationException();
@@ -140,9 +140,9 @@ public partial class ArithmeticEvaluator
         {
             case TypeCode.Int32:
                 // Negating int.MinValue wraps back to int.MinValue in unchecked context.
-                return new Int32Value(-value.ToInt322());
+                return new Int32Value(-value.ToInt32());
             case TypeCode.Int64:
-                return new Int64Value(-value.ToInt642());
+                return new Int64Value(-value.ToInt64());
             case TypeCode.Single:
                 return new FloatValue(-value.ToSingle());
             case TypeCode.Double:
@@ -161,14 +161,14 @@ public partial class ArithmeticEvaluator
             {
                 uint unsignedValue = value.ToUInt32();
                 // The count is masked to the low 5 bits, so a shift of 33 acts as a shift of 1.
-                int count = shift.ToInt322() & 31;
+                int count = shift.ToInt32() & 31;
                 // Shifting as uint fills with zeros; the cast back keeps the bit pattern, so
                 // 0x80000000 >> 1 gives 0x40000000.
                 return new Int32Value((int)(unsignedValue >> count));
             }
 
-            int signedValue = value.ToInt322();
-            int signedCount = shift.ToInt322() & 31;
+            int signedValue = value.ToInt32();
+            int signedCount = shift.ToInt32() & 31;
             return new Int32Value(signedValue >> signedCount);
         }
 
@@ -179,12 +179,12 @@ public partial class ArithmeticEvaluator
                 ulong unsignedValue = value.ToUInt64();
                 // The low 6 bits are used for 64-bit values, so a shift of 65 acts as a shift of
                 // 1.
-                int count = shift.ToInt322() & 63;
+                int count = shift.ToInt32() & 63;
                 return new Int64Value((long)(unsignedValue >> count));
             }
 
-            long signedValue = value.ToInt642();
-            int signedCount = shift.ToInt322() & 63;
+            long signedValue = value.ToInt64();
+            int signedCount = shift.ToInt32() & 63;
             return new Int64Value(signedValue >> signedCount);
         }
 
@@ -196,15 +196,15 @@ public partial class ArithmeticEvaluator
         TypeCode typeCode = value.GetTypeCode();
         if (typeCode == TypeCode.Int32)
         {
-            int intValue = value.ToInt322();
-            int count = shift.ToInt322() & 31;
+            int intValue = value.ToInt32();
+            int count = shift.ToInt32() & 31;
             return new Int32Value(intValue << count);
         }
 
         if (typeCode == TypeCode.Int64)
         {
-            long longValue = value.ToInt642();
-            int count = shift.ToInt322() & 63;
+            long longValue = value.ToInt64();
+            int count = shift.ToInt32() & 63;
             return new Int64Value(longValue << count);
         }
 

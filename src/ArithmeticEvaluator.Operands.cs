@@ -37,13 +37,13 @@ public partial class ArithmeticEvaluator {
     public virtual ushort ToUInt16(){
       return Convert.ToUInt16(GetValue());
     }
-    public virtual int ToInt322(){
+    public virtual int ToInt32(){
       return Convert.ToInt32(GetValue());
     }
     public virtual uint ToUInt32(){
       return Convert.ToUInt32(GetValue());
     }
-    public virtual long ToInt642(){
+    public virtual long ToInt64(){
       return Convert.ToInt64(GetValue());
     }
     public virtual ulong ToUInt64(){
@@ -56,12 +56,12 @@ public partial class ArithmeticEvaluator {
       return Convert.ToDouble(GetValue());
     }
     public virtual IntPtr ToIntPtr(){
-      return new IntPtr(ToInt642());
+      return new IntPtr(ToInt64());
     }
     public virtual UIntPtr ToUIntPtr(){
       return new UIntPtr(ToUInt64());
     }
-    public virtual unsafe void* ToPointer2(){
+    public virtual unsafe void* ToPointer(){
       return ToIntPtr().ToPointer();
     }
     public virtual object ConvertTo(Type type,bool isUnsigned){
@@ -109,10 +109,10 @@ public partial class ArithmeticEvaluator {
     public override short ToInt16(){
       return(short)intValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return intValue;
     }
-    public override long ToInt642(){
+    public override long ToInt64(){
       return intValue;
     }
     public override ushort ToUInt16(){
@@ -226,10 +226,10 @@ public partial class ArithmeticEvaluator {
     /// This narrowing is unchecked and keeps only the low 32 bits. For example, 0x100000001 gives
     /// 1.
     /// </summary>
-    public override int ToInt322(){
+    public override int ToInt32(){
       return(int)longValue;
     }
-    public override long ToInt642(){
+    public override long ToInt64(){
       return longValue;
     }
     public override ushort ToUInt16(){
@@ -366,10 +366,10 @@ public partial class ArithmeticEvaluator {
     public override short ToInt16(){
       return(short)floatValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return(int)floatValue;
     }
-    public override long ToInt642(){
+    public override long ToInt64(){
       return(long)floatValue;
     }
     public override char ToChar(){
@@ -476,10 +476,10 @@ public partial class ArithmeticEvaluator {
     public override short ToInt16(){
       return(short)doubleValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return(int)doubleValue;
     }
-    public override long ToInt642(){
+    public override long ToInt64(){
       return(long)doubleValue;
     }
     public override char ToChar(){
@@ -609,7 +609,7 @@ public partial class ArithmeticEvaluator {
     /// Widens to an Int32Value before arithmetic, so operations on small types run on int.
     /// </summary>
     public override Frame Promote(){
-      return new Int32Value(ToInt322());
+      return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
       return(sbyte)shortValue;
@@ -623,7 +623,7 @@ public partial class ArithmeticEvaluator {
     public override ushort ToUInt16(){
       return(ushort)shortValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return shortValue;
     }
     /// <summary>
@@ -651,7 +651,7 @@ public partial class ArithmeticEvaluator {
       ushortValue=Convert.ToUInt16(value);
     }
     public override Frame Promote(){
-      return new Int32Value(ToInt322());
+      return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
       return(sbyte)ushortValue;
@@ -666,7 +666,7 @@ public partial class ArithmeticEvaluator {
     public override ushort ToUInt16(){
       return ushortValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return ushortValue;
     }
     public override uint ToUInt32(){
@@ -691,9 +691,9 @@ public partial class ArithmeticEvaluator {
       boolValue=Convert.ToBoolean(value);
     }
     public override Frame Promote(){
-      return new Int32Value(ToInt322());
+      return new Int32Value(ToInt32());
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       // False maps to 0 and true maps to 1.
       if(!boolValue)return 0;
       return 1;
@@ -717,7 +717,7 @@ public partial class ArithmeticEvaluator {
       charValue=Convert.ToChar(value);
     }
     public override Frame Promote(){
-      return new Int32Value(ToInt322());
+      return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
       return(sbyte)charValue;
@@ -732,7 +732,7 @@ public partial class ArithmeticEvaluator {
     public override ushort ToUInt16(){
       return charValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return charValue;
     }
     public override uint ToUInt32(){
@@ -757,7 +757,7 @@ public partial class ArithmeticEvaluator {
       byteValue=Convert.ToByte(value);
     }
     public override Frame Promote(){
-      return new Int32Value(ToInt322());
+      return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
       // Values above 127 wrap to negative. For example, 200 gives -56.
@@ -772,7 +772,7 @@ public partial class ArithmeticEvaluator {
     public override ushort ToUInt16(){
       return byteValue;
     }
-    public override int ToInt322(){
+    public override int ToInt32(){
       return byteValue;
     }
     public override uint ToUInt32(){

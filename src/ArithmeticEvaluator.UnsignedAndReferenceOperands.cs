@@ -7,7 +7,7 @@ public partial class ArithmeticEvaluator
         /// Sign-extends to the 32-bit stack kind: -1 stays -1, not 255.
         /// </summary>
         public override Frame Promote() {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override sbyte ToSByte() { return sByteValue; }
@@ -25,7 +25,7 @@ public partial class ArithmeticEvaluator
             return (ushort) sByteValue;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return sByteValue;
         }
 
@@ -61,7 +61,7 @@ public partial class ArithmeticEvaluator
         public override Frame Promote() {
             // The stack kind is signed 32-bit, so values above int.MaxValue become negative:
             // 0x80000000 becomes int.MinValue.
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override sbyte ToSByte() {
@@ -80,7 +80,7 @@ public partial class ArithmeticEvaluator
             return (ushort) uint32Value;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (int) uint32Value;
         }
 
@@ -112,7 +112,7 @@ public partial class ArithmeticEvaluator
 
         public override Frame Promote() {
             // Widens to the signed 64-bit stack kind, so 0xFFFFFFFFFFFFFFFF is pushed as -1.
-            return new Int64Value(ToInt642());
+            return new Int64Value(ToInt64());
         }
 
         public override sbyte ToSByte() {
@@ -129,7 +129,7 @@ public partial class ArithmeticEvaluator
 
         public override ushort ToUInt16() { return (ushort) uint64Value; }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (int) uint64Value;
         }
 
@@ -137,7 +137,7 @@ public partial class ArithmeticEvaluator
             return (uint) uint64Value;
         }
 
-        public override long ToInt642() {
+        public override long ToInt64() {
             return (long) uint64Value;
         }
 
@@ -233,12 +233,12 @@ public partial class ArithmeticEvaluator
             return innerValue.ToInt16();
         }
 
-        public override int ToInt322() {
-            return innerValue.ToInt322();
+        public override int ToInt32() {
+            return innerValue.ToInt32();
         }
 
-        public override long ToInt642() {
-            return innerValue.ToInt642();
+        public override long ToInt64() {
+            return innerValue.ToInt64();
         }
 
         public override byte ToByte() { return innerValue.ToByte(); }
@@ -269,10 +269,10 @@ public partial class ArithmeticEvaluator
             return innerValue.ToUIntPtr();
         }
 
-        public override unsafe void* ToPointer2() {
+        public override unsafe void* ToPointer() {
             // Goes through innerValue like the other conversions, so a null boxedValue gives a null
             // pointer.
-            return innerValue.ToPointer2();
+            return innerValue.ToPointer();
         }
 
         public override object ConvertTo(System.Type type, bool checkOverflow) {
@@ -548,12 +548,12 @@ public partial class ArithmeticEvaluator
             return inner.ToInt16();
         }
 
-        public override int ToInt322() {
-            return inner.ToInt322();
+        public override int ToInt32() {
+            return inner.ToInt32();
         }
 
-        public override long ToInt642() {
-            return inner.ToInt642();
+        public override long ToInt64() {
+            return inner.ToInt64();
         }
 
         public override byte ToByte() {
@@ -584,7 +584,7 @@ public partial class ArithmeticEvaluator
             return inner.ToUIntPtr();
         }
 
-        public override unsafe void* ToPointer2() {
+        public override unsafe void* ToPointer() {
             return pointer.ToPointer();
         }
 
@@ -652,10 +652,10 @@ public partial class ArithmeticEvaluator
             return inner.ToInt16();
         }
 
-        public override int ToInt322() { return inner.ToInt322(); }
+        public override int ToInt32() { return inner.ToInt32(); }
 
-        public override long ToInt642() {
-            return inner.ToInt642();
+        public override long ToInt64() {
+            return inner.ToInt64();
         }
 
         public override byte ToByte() {
@@ -690,7 +690,7 @@ public partial class ArithmeticEvaluator
             return unsignedPointer;
         }
 
-        public override unsafe void* ToPointer2() {
+        public override unsafe void* ToPointer() {
             return unsignedPointer.ToPointer();
         }
 
@@ -767,12 +767,12 @@ public partial class ArithmeticEvaluator
             return inner.ToInt16();
         }
 
-        public override int ToInt322() {
-            return inner.ToInt322();
+        public override int ToInt32() {
+            return inner.ToInt32();
         }
 
-        public override long ToInt642() {
-            return inner.ToInt642();
+        public override long ToInt64() {
+            return inner.ToInt64();
         }
 
         public override byte ToByte() {

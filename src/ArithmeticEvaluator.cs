@@ -76,11 +76,11 @@ public partial class ArithmeticEvaluator
             case "conv.u2":
                 return values[0].ToUInt16();
             case "conv.i4":
-                return values[0].ToInt322();
+                return values[0].ToInt32();
             case "conv.u4":
                 return values[0].ToUInt32();
             case "conv.i8":
-                return values[0].ToInt642();
+                return values[0].ToInt64();
             case "conv.u8":
                 return values[0].ToUnsignedValue().ToUInt64();
             case "conv.r4":
@@ -211,7 +211,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    int a = e.ToInt322(), b = s.ToInt322();
+                    int a = e.ToInt32(), b = s.ToInt32();
 
                     if (checked_)
                         c = checked(a - b);
@@ -253,7 +253,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    long a = e.ToInt642(), b = s.ToInt642();
+                    long a = e.ToInt64(), b = s.ToInt64();
 
                     if (checked_)
                         c = checked(a - b);
@@ -317,7 +317,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    int a = e.ToInt322(), b = s.ToInt322();
+                    int a = e.ToInt32(), b = s.ToInt32();
 
                     // Signed checked multiply throws outside the int range. Unchecked keeps only
                     // the low 32 bits.
@@ -347,7 +347,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    long a = e.ToInt642(), b = s.ToInt642();
+                    long a = e.ToInt64(), b = s.ToInt64();
 
                     if (checked_)
                         c = checked(a * b);
@@ -396,7 +396,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    int a = e.ToInt322(), b = s.ToInt322();
+                    int a = e.ToInt32(), b = s.ToInt32();
                     // Besides a zero divisor, int.MinValue / -1 throws OverflowException on .NET,
                     // even outside a checked context.
                     c = a / b;
@@ -415,7 +415,7 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    long a = e.ToInt642(), b = s.ToInt642();
+                    long a = e.ToInt64(), b = s.ToInt64();
                     // long.MinValue / -1 likewise throws OverflowException, and zero throws
                     // DivideByZeroException.
                     c = a / b;
@@ -461,7 +461,7 @@ public partial class ArithmeticEvaluator
                     return new Int32Value(unchecked((int)(a % b)));
                 }
 
-                int ia = e.ToInt322(), ib = s.ToInt322();
+                int ia = e.ToInt32(), ib = s.ToInt32();
 
                 // As with division, a zero divisor throws, and int.MinValue % -1 throws
                 // OverflowException on .NET.
@@ -476,7 +476,7 @@ public partial class ArithmeticEvaluator
                     return new Int64Value(unchecked((long)(a % b)));
                 }
 
-                long la = e.ToInt642(), lb = s.ToInt642();
+                long la = e.ToInt64(), lb = s.ToInt64();
 
                 return new Int64Value(la % lb);
             }
@@ -494,15 +494,15 @@ public partial class ArithmeticEvaluator
         switch (tc)
         {
             case TypeCode.Int32: {
-                int a = e.ToInt322();
-                int b = s.ToInt322();
+                int a = e.ToInt32();
+                int b = s.ToInt32();
 
                 return new Int32Value(a ^ b);
             }
 
             case TypeCode.Int64: {
-                long a = e.ToInt642();
-                long b = s.ToInt642();
+                long a = e.ToInt64();
+                long b = s.ToInt64();
 
                 return new Int64Value(a ^ b);
             }
