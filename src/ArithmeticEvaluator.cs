@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Reflection.Emit;
-using RT = System.IntPtr;
 
 public partial class ArithmeticEvaluator
 {
@@ -181,11 +180,11 @@ public partial class ArithmeticEvaluator
     }
 
     /// <summary>Subtracts two values, optionally throwing when the result overflows.</summary>
-    private unsafe Operand Subtract(Operand e, Operand s, bool checked_, bool un)
+    private unsafe Operand Subtract(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
     {
         // Only the type codes listed below are handled; any other common code falls through to the
         // throw at the end.
-        var tc = CompareTypeCodes(e, s);
+        var tc = CompareTypeCodes(left, right);
 
         switch (tc)
         {
@@ -193,14 +192,14 @@ public partial class ArithmeticEvaluator
             case TypeCode.UInt32: {
                 int c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    uint a = e.ToUInt32(), b = s.ToUInt32();
+                    uint a = left.ToUInt32(), b = right.ToUInt32();
                     uint d;
 
                     // In checked mode, an unsigned subtraction throws OverflowException whenever b
                     // > a, even where the signed result would fit.
-                    if (checked_)
+                    if (checkOverflow)
                         d = checked(a - b);
                     else
                         d = unchecked(a - b);
@@ -211,9 +210,9 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    int a = e.ToInt32(), b = s.ToInt32();
+                    int a = left.ToInt32(), b = right.ToInt32();
 
-                    if (checked_)
+                    if (checkOverflow)
                         c = checked(a - b);
                     else
                         c = unchecked(a - b);
@@ -225,10 +224,10 @@ public partial class ArithmeticEvaluator
                 // For the pointer case, the operand whose own type code differs from tc is the
                 // non-pointer one, so the result takes its CLR pointer type from the other
                 // operand.
-                var pv = e.GetTypeCode() != tc ? (PointerValue)s : (PointerValue)e;
+                var pv = left.GetTypeCode() != tc ? (PointerValue)right : (PointerValue)left;
                 // The 32-bit difference becomes the address. For example, pointer 0x1000 minus
                 // 0x10 gives a pointer to 0x0FF0.
-                void* p2 = new RT(c).ToPointer();
+                void* p2 = new IntPtr(c).ToPointer();
 
                 return new PointerValue(Pointer.Box(p2, pv.GetClrType()), pv.GetClrType());
             }
@@ -237,12 +236,12 @@ public partial class ArithmeticEvaluator
             case TypeCode.UInt64: {
                 long c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    ulong a = e.ToUInt64(), b = s.ToUInt64();
+                    ulong a = left.ToUInt64(), b = right.ToUInt64();
                     ulong d;
 
-                    if (checked_)
+                    if (checkOverflow)
                         d = checked(a - b);
                     else
                         d = unchecked(a - b);
@@ -253,9 +252,9 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    long a = e.ToInt64(), b = s.ToInt64();
+                    long a = left.ToInt64(), b = right.ToInt64();
 
-                    if (checked_)
+                    if (checkOverflow)
                         c = checked(a - b);
                     else
                         c = unchecked(a - b);
@@ -264,24 +263,24 @@ public partial class ArithmeticEvaluator
                 if (tc == TypeCode.Int64)
                     return new Int64Value(c);
 
-                var pv = e.GetTypeCode() != tc ? (PointerValue)s : (PointerValue)e;
-                void* p2 = new RT(c).ToPointer();
+                var pv = left.GetTypeCode() != tc ? (PointerValue)right : (PointerValue)left;
+                void* p2 = new IntPtr(c).ToPointer();
 
                 return new PointerValue(Pointer.Box(p2, pv.GetClrType()), pv.GetClrType());
             }
 
             case TypeCode.Single: {
-                // With un set, each operand is first taken as unsigned, so a stored -1 converts to
-                // a large positive float instead of -1.0.
-                var a = (un ? e.ToUnsignedValue() : e).ToSingle();
-                var b = (un ? s.ToUnsignedValue() : s).ToSingle();
+                // With isUnsigned set, each operand is first taken as unsigned, so a stored -1
+                // converts to a large positive float instead of -1.0.
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToSingle();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToSingle();
 
                 return new FloatValue(a - b);
             }
 
             case TypeCode.Double: {
-                var a = (un ? e.ToUnsignedValue() : e).ToDouble();
-                var b = (un ? s.ToUnsignedValue() : s).ToDouble();
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToDouble();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToDouble();
 
                 return new DoubleValue(a - b);
             }
@@ -292,23 +291,23 @@ public partial class ArithmeticEvaluator
     }
 
     /// <summary>Multiplies two values, optionally throwing when the result overflows.</summary>
-    private Operand Multiply(Operand e, Operand s, bool checked_, bool un)
+    private Operand Multiply(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
     {
-        var tc = CompareTypeCodes(e, s);
+        var tc = CompareTypeCodes(left, right);
 
         switch (tc)
         {
             case TypeCode.Int32: {
                 int c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    uint a = e.ToUInt32(), b = s.ToUInt32();
+                    uint a = left.ToUInt32(), b = right.ToUInt32();
                     uint d;
 
                     // Checked unsigned multiply throws OverflowException when the product exceeds
                     // uint.MaxValue. For example, 0x10000u * 0x10000u.
-                    if (checked_)
+                    if (checkOverflow)
                         d = checked(a * b);
                     else
                         d = unchecked(a * b);
@@ -317,11 +316,11 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    int a = e.ToInt32(), b = s.ToInt32();
+                    int a = left.ToInt32(), b = right.ToInt32();
 
                     // Signed checked multiply throws outside the int range. Unchecked keeps only
                     // the low 32 bits.
-                    if (checked_)
+                    if (checkOverflow)
                         c = checked(a * b);
                     else
                         c = unchecked(a * b);
@@ -333,12 +332,12 @@ public partial class ArithmeticEvaluator
             case TypeCode.Int64: {
                 long c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    ulong a = e.ToUInt64(), b = s.ToUInt64();
+                    ulong a = left.ToUInt64(), b = right.ToUInt64();
                     ulong d;
 
-                    if (checked_)
+                    if (checkOverflow)
                         d = checked(a * b);
                     else
                         d = unchecked(a * b);
@@ -347,9 +346,9 @@ public partial class ArithmeticEvaluator
                 }
                 else
                 {
-                    long a = e.ToInt64(), b = s.ToInt64();
+                    long a = left.ToInt64(), b = right.ToInt64();
 
-                    if (checked_)
+                    if (checkOverflow)
                         c = checked(a * b);
                     else
                         c = unchecked(a * b);
@@ -359,8 +358,8 @@ public partial class ArithmeticEvaluator
             }
 
             case TypeCode.Single: {
-                var a = (un ? e.ToUnsignedValue() : e).ToSingle();
-                var b = (un ? s.ToUnsignedValue() : s).ToSingle();
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToSingle();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToSingle();
 
                 float c = a * b;
 
@@ -368,8 +367,8 @@ public partial class ArithmeticEvaluator
             }
 
             case TypeCode.Double: {
-                var a = (un ? e.ToUnsignedValue() : e).ToDouble();
-                var b = (un ? s.ToUnsignedValue() : s).ToDouble();
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToDouble();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToDouble();
 
                 return new DoubleValue(a * b);
             }
@@ -378,25 +377,25 @@ public partial class ArithmeticEvaluator
         throw new InvalidOperationException();
     }
 
-    private Operand Divide(Operand e, Operand s, bool un)
+    private Operand Divide(Operand left, Operand right, bool isUnsigned)
     {
-        var tc = CompareTypeCodes(e, s);
+        var tc = CompareTypeCodes(left, right);
 
         switch (tc)
         {
             case TypeCode.Int32: {
                 int c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    uint a = e.ToUInt32(), b = s.ToUInt32();
+                    uint a = left.ToUInt32(), b = right.ToUInt32();
                     // A zero divisor throws DivideByZeroException; there is no checked flag for
                     // division.
                     c = unchecked((int)(a / b));
                 }
                 else
                 {
-                    int a = e.ToInt32(), b = s.ToInt32();
+                    int a = left.ToInt32(), b = right.ToInt32();
                     // Besides a zero divisor, int.MinValue / -1 throws OverflowException on .NET,
                     // even outside a checked context.
                     c = a / b;
@@ -408,14 +407,14 @@ public partial class ArithmeticEvaluator
             case TypeCode.Int64: {
                 long c;
 
-                if (un)
+                if (isUnsigned)
                 {
-                    ulong a = e.ToUInt64(), b = s.ToUInt64();
+                    ulong a = left.ToUInt64(), b = right.ToUInt64();
                     c = unchecked((long)(a / b));
                 }
                 else
                 {
-                    long a = e.ToInt64(), b = s.ToInt64();
+                    long a = left.ToInt64(), b = right.ToInt64();
                     // long.MinValue / -1 likewise throws OverflowException, and zero throws
                     // DivideByZeroException.
                     c = a / b;
@@ -425,16 +424,16 @@ public partial class ArithmeticEvaluator
             }
 
             case TypeCode.Single: {
-                var a = (un ? e.ToUnsignedValue() : e).ToSingle();
-                var b = (un ? s.ToUnsignedValue() : s).ToSingle();
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToSingle();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToSingle();
 
                 // Floating-point division never throws. x/0 gives an infinity, and 0/0 gives NaN.
                 return new FloatValue(a / b);
             }
 
             case TypeCode.Double: {
-                var a = (un ? e.ToUnsignedValue() : e).ToDouble();
-                var b = (un ? s.ToUnsignedValue() : s).ToDouble();
+                var a = (isUnsigned ? left.ToUnsignedValue() : left).ToDouble();
+                var b = (isUnsigned ? right.ToUnsignedValue() : right).ToDouble();
 
                 return new DoubleValue(a / b);
             }
@@ -443,25 +442,25 @@ public partial class ArithmeticEvaluator
         throw new InvalidOperationException();
     }
 
-    private Operand Remainder(Operand e, Operand s, bool un)
+    private Operand Remainder(Operand left, Operand right, bool isUnsigned)
     {
         // The operation type comes from the left operand alone; the right operand is converted to
         // match it.
-        var tc = e.GetTypeCode();
+        var tc = left.GetTypeCode();
 
         switch (tc)
         {
             case TypeCode.Int32: {
-                if (un)
+                if (isUnsigned)
                 {
-                    uint a = e.ToUInt32(), b = s.ToUInt32();
+                    uint a = left.ToUInt32(), b = right.ToUInt32();
 
                     // Unsigned remainder is computed on the bit patterns. For example, 0xFFFFFFFF
                     // % 10 gives 5, not -1.
                     return new Int32Value(unchecked((int)(a % b)));
                 }
 
-                int ia = e.ToInt32(), ib = s.ToInt32();
+                int ia = left.ToInt32(), ib = right.ToInt32();
 
                 // As with division, a zero divisor throws, and int.MinValue % -1 throws
                 // OverflowException on .NET.
@@ -469,14 +468,14 @@ public partial class ArithmeticEvaluator
             }
 
             case TypeCode.Int64: {
-                if (un)
+                if (isUnsigned)
                 {
-                    ulong a = e.ToUInt64(), b = s.ToUInt64();
+                    ulong a = left.ToUInt64(), b = right.ToUInt64();
 
                     return new Int64Value(unchecked((long)(a % b)));
                 }
 
-                long la = e.ToInt64(), lb = s.ToInt64();
+                long la = left.ToInt64(), lb = right.ToInt64();
 
                 return new Int64Value(la % lb);
             }
@@ -485,24 +484,24 @@ public partial class ArithmeticEvaluator
         throw new InvalidOperationException();
     }
 
-    private Operand ExclusiveOr(Operand e, Operand s)
+    private Operand ExclusiveOr(Operand left, Operand right)
     {
-        // XOR works on raw integer bits, so signedness makes no difference and there is no un
-        // flag.
-        var tc = CompareTypeCodes(e, s);
+        // XOR works on raw integer bits, so signedness makes no difference and there is no
+        // isUnsigned flag.
+        var tc = CompareTypeCodes(left, right);
 
         switch (tc)
         {
             case TypeCode.Int32: {
-                int a = e.ToInt32();
-                int b = s.ToInt32();
+                int a = left.ToInt32();
+                int b = right.ToInt32();
 
                 return new Int32Value(a ^ b);
             }
 
             case TypeCode.Int64: {
-                long a = e.ToInt64();
-                long b = s.ToInt64();
+                long a = left.ToInt64();
+                long b = right.ToInt64();
 
                 return new Int64Value(a ^ b);
             }
@@ -524,9 +523,9 @@ public partial class ArithmeticEvaluator
     }
 
     /// <summary>The one type code that two operands are combined under.</summary>
-    private static TypeCode CompareTypeCodes(Operand e, Operand s)
+    private static TypeCode CompareTypeCodes(Operand left, Operand right)
     {
-        TypeCode a = e.GetTypeCode(), b = s.GetTypeCode();
+        TypeCode a = left.GetTypeCode(), b = right.GetTypeCode();
 
         if (a == TypeCode.Object || b == TypeCode.Object)
             return TypeCode.Object;
