@@ -275,8 +275,8 @@ public partial class ArithmeticEvaluator
             return innerValue.ToPointer();
         }
 
-        public override object ConvertTo(System.Type type, bool checkOverflow) {
-            return innerValue.ConvertTo(type, checkOverflow);
+        public override object ConvertTo(System.Type type, bool isUnsigned) {
+            return innerValue.ConvertTo(type, isUnsigned);
         }
     }
 
@@ -588,8 +588,8 @@ public partial class ArithmeticEvaluator
             return pointer.ToPointer();
         }
 
-        public override object ConvertTo(System.Type type, bool checkOverflow) {
-            return inner.ConvertTo(type, checkOverflow);
+        public override object ConvertTo(System.Type type, bool isUnsigned) {
+            return inner.ConvertTo(type, isUnsigned);
         }
     }
 
@@ -694,8 +694,8 @@ public partial class ArithmeticEvaluator
             return unsignedPointer.ToPointer();
         }
 
-        public override object ConvertTo(System.Type type, bool checkOverflow) {
-            return inner.ConvertTo(type, checkOverflow);
+        public override object ConvertTo(System.Type type, bool isUnsigned) {
+            return inner.ConvertTo(type, isUnsigned);
         }
     }
 
@@ -807,8 +807,8 @@ public partial class ArithmeticEvaluator
             return inner.ToUIntPtr();
         }
 
-        public override object ConvertTo(System.Type type, bool checkOverflow) {
-            return inner.ConvertTo(type, checkOverflow);
+        public override object ConvertTo(System.Type type, bool isUnsigned) {
+            return inner.ConvertTo(type, isUnsigned);
         }
     }
 }
