@@ -637,8 +637,8 @@ public partial class Accessors
                 pointer = IntPtr.Zero;
 
             if (IntPtr.Size == 4)
-                return new IntValue(((IntPtr)pointer).ToInt32());
-            return new LongValue(((IntPtr)pointer).ToInt64());
+                return new IntValue(pointer.ToInt32());
+            return new LongValue(pointer.ToInt64());
         }
 
         public override Type GetClrType()

@@ -19,27 +19,27 @@ public partial class Accessors {
 					}
 					return new System.IntPtr(value);
 				}
-				long value2;
+				long longValue;
 				if (asUnsigned) {
 					// On 64-bit the unsigned reading always fits, so -1 yields a pointer of
 					// 4294967295.
-					value2 = (uint)this.intValue;
+					longValue = (uint)this.intValue;
 				}
 				else {
-					value2 = this.intValue;
+					longValue = this.intValue;
 				}
-				return new System.IntPtr(value2);
+				return new System.IntPtr(longValue);
 			}
 			if (targetType == typeof(System.UIntPtr)) {
-				uint value3;
+				uint value;
 				if (asUnsigned) {
-					value3 = (uint)this.intValue;
+					value = (uint)this.intValue;
 				}
 				else {
 					// The signed path rejects negatives: -1 throws instead of wrapping.
-					value3 = checked((uint)this.intValue);
+					value = checked((uint)this.intValue);
 				}
-				return new System.UIntPtr(value3);
+				return new System.UIntPtr(value);
 			}
 			switch (System.Type.GetTypeCode(targetType)) {
 				case System.TypeCode.SByte:

@@ -120,9 +120,8 @@ public partial class Accessors
 
     private Operand Multiply(Operand left, Operand right, bool checkOverflow, bool isUnsigned)
     {
-        System.TypeCode can;
-        can = CompareTypeCodes(left, right);
-        switch (can)
+        var t = CompareTypeCodes(left, right);
+        switch (t)
         {
             case TypeCode.Single:
             {

@@ -275,14 +275,14 @@ public partial class ArithmeticEvaluator {
         return new System.IntPtr(value);
       }
       if (targetType == typeof(System.UIntPtr)) {
-        ulong value2;
+        ulong value;
         if (asUnsigned) {
-          value2 = (ulong)this.longValue;
+          value = (ulong)this.longValue;
         }
         else {
-          value2 = checked((ulong)this.longValue);
+          value = checked((ulong)this.longValue);
         }
-        return new System.UIntPtr(value2);
+        return new System.UIntPtr(value);
       }
       switch (System.Type.GetTypeCode(targetType)) {
         case System.TypeCode.SByte:

@@ -492,8 +492,7 @@ public partial class ArithmeticEvaluator
         public override System.IntPtr ToIntPtr() {
             // Asks the runtime for the method's native entry point. The handle comes from the
             // MethodBase, so a null method throws here.
-            System.RuntimeMethodHandle runtimeMethodHandle = method.MethodHandle;
-            return runtimeMethodHandle.GetFunctionPointer();
+            return method.MethodHandle.GetFunctionPointer();
         }
     }
 
@@ -607,8 +606,7 @@ public partial class ArithmeticEvaluator
             // becomes Int32Value(-1), and on 64-bit, 0xFFFFFFFFFFFFFFFF becomes Int64Value(-1),
             // keeping the bit pattern.
             if(System.IntPtr.Size == 4) {
-                uint num = value.ToUInt32();
-                return new Int32Value((int) num);
+                return new Int32Value((int) value.ToUInt32());
             }
             // This is an unchecked cast, so values above long.MaxValue wrap to negative numbers
             // instead of throwing.

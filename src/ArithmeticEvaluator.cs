@@ -361,9 +361,7 @@ public partial class ArithmeticEvaluator
                 var a = (isUnsigned ? left.ToUnsignedValue() : left).ToSingle();
                 var b = (isUnsigned ? right.ToUnsignedValue() : right).ToSingle();
 
-                float c = a * b;
-
-                return new FloatValue(c);
+                return new FloatValue(a * b);
             }
 
             case TypeCode.Double: {
@@ -507,15 +505,11 @@ public partial class ArithmeticEvaluator
             }
 
             case TypeCode.Single: {
-                float g = IntPtr.Size == 4 ? float.NaN : 0f;
-
-                return new FloatValue(g);
+                return new FloatValue(IntPtr.Size == 4 ? float.NaN : 0f);
             }
 
             case TypeCode.Double: {
-                double d = IntPtr.Size == 4 ? double.NaN : 0d;
-
-                return new DoubleValue(d);
+                return new DoubleValue(IntPtr.Size == 4 ? double.NaN : 0d);
             }
         }
 
