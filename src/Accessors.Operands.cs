@@ -3,7 +3,7 @@ using System.Reflection;
 
 public partial class Accessors
 {
-    sealed partial class StringValue : Frame
+    sealed partial class StringValue : StackValue
     {
         string StringData;
         public override Type GetClrType()
@@ -87,7 +87,7 @@ public partial class Accessors
         /// <summary>
         /// Small integer kinds are widened to a 32-bit IntValue when taken as an object value.
         /// </summary>
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -158,7 +158,7 @@ public partial class Accessors
             UShortData = Convert.ToUInt16(value);
         }
 
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -228,7 +228,7 @@ public partial class Accessors
             BoolData = Convert.ToBoolean(value);
         }
 
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -273,7 +273,7 @@ public partial class Accessors
             CharData = Convert.ToChar(value);
         }
 
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -332,7 +332,7 @@ public partial class Accessors
             ByteData = Convert.ToByte(value);
         }
 
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -396,7 +396,7 @@ public partial class Accessors
             SByteData = Convert.ToSByte(value);
         }
 
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -464,7 +464,7 @@ public partial class Accessors
         /// <summary>
         /// Reinterprets the bits, so 4294967295 is stored as the int -1.
         /// </summary>
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new IntValue(ToInt32());
         }
@@ -527,7 +527,7 @@ public partial class Accessors
         /// Uses a 64-bit holder, so no high bits are lost. Values above long.MaxValue come out
         /// negative, e.g. ulong.MaxValue becomes -1.
         /// </summary>
-        public override Frame AsObjectValue()
+        public override StackValue AsObjectValue()
         {
             return new LongValue(ToInt64());
         }
@@ -576,7 +576,7 @@ public partial class Accessors
         }
     }
 
-    sealed class BoxedValue : Frame
+    sealed class BoxedValue : StackValue
     {
         object ObjectData;
         public BoxedValue(object value)
@@ -619,7 +619,7 @@ public partial class Accessors
         }
     }
 
-    sealed partial class PointerValue : Frame
+    sealed partial class PointerValue : StackValue
     {
         object Payload;
         Type PayloadType;
@@ -760,7 +760,7 @@ public partial class Accessors
         }
     }
 
-    sealed partial class HandleValue : Frame
+    sealed partial class HandleValue : StackValue
     {
         object ValueTypeData;
         public override Type GetClrType()
@@ -790,7 +790,7 @@ public partial class Accessors
         }
     }
 
-    sealed class ArrayValue : Frame
+    sealed class ArrayValue : StackValue
     {
         Array ArrayData;
         public ArrayValue(Array value)
@@ -831,7 +831,7 @@ public partial class Accessors
         }
     }
 
-    abstract class Accessor : Frame
+    abstract class Accessor : StackValue
     {
         /// <summary>
         /// Every accessor reports itself as a null value, whatever it refers to.

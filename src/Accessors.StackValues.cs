@@ -1,5 +1,5 @@
 public partial class Accessors {
-	private sealed partial class IntValue : Accessors.Frame {
+	private sealed partial class IntValue : Accessors.StackValue {
 		/// <summary>
 		/// Converts the 32-bit value to the requested primitive or pointer type, throwing on
 		/// overflow in the checked paths. With asUnsigned the bits are first read as uint, so -1
@@ -95,7 +95,7 @@ public partial class Accessors {
 			throw new System.ArgumentException();
 		}
 	}
-	private sealed partial class LongValue : Accessors.Frame {
+	private sealed partial class LongValue : Accessors.StackValue {
 		private long longValue;
 		public override System.Type GetClrType() {
 			return typeof(long);
@@ -179,7 +179,7 @@ public partial class Accessors {
 			return new System.UIntPtr((ulong)value);
 		}
 	}
-	private sealed partial class FloatValue : Accessors.Frame {
+	private sealed partial class FloatValue : Accessors.StackValue {
 		private float floatValue;
 		public override System.Type GetClrType() {
 			return typeof(float);
@@ -254,7 +254,7 @@ public partial class Accessors {
 			return new System.UIntPtr(value);
 		}
 	}
-	private sealed partial class DoubleValue : Accessors.Frame {
+	private sealed partial class DoubleValue : Accessors.StackValue {
 		private double DoubleData;
 		public override System.Type GetClrType() {
 			return typeof(double);

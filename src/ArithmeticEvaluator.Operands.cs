@@ -12,7 +12,7 @@ public partial class ArithmeticEvaluator {
     /// <summary>
     /// The stack kind that IL loads this value as.
     /// </summary>
-    public abstract Frame Promote();
+    public abstract StackValue Promote();
     public virtual Operand ToUnsignedValue(){
       return this;
     }
@@ -68,12 +68,12 @@ public partial class ArithmeticEvaluator {
       throw new ArgumentException();
     }
   }
-  private abstract class Frame : Operand {
-    public override Frame Promote(){
+  private abstract class StackValue : Operand {
+    public override StackValue Promote(){
       return this;
     }
   }
-  private sealed partial class Int32Value : Frame {
+  private sealed partial class Int32Value : StackValue {
     private int intValue;
     public Int32Value(int value){
       intValue=value;
@@ -181,7 +181,7 @@ public partial class ArithmeticEvaluator {
       throw new ArgumentException();
     }
   }
-  private sealed partial class Int64Value : Frame {
+  private sealed partial class Int64Value : StackValue {
     private long longValue;
     public Int64Value(long value){
       longValue=value;
@@ -334,7 +334,7 @@ public partial class ArithmeticEvaluator {
       throw new System.ArgumentException();
     }
   }
-  private sealed class FloatValue : Frame {
+  private sealed class FloatValue : StackValue {
     private float floatValue;
     public FloatValue(float value){
       floatValue=value;
@@ -447,7 +447,7 @@ public partial class ArithmeticEvaluator {
       throw new System.ArgumentException();
     }
   }
-  private sealed class DoubleValue : Frame {
+  private sealed class DoubleValue : StackValue {
     private double doubleValue;
     public DoubleValue(double value){
       doubleValue=value;
@@ -557,7 +557,7 @@ public partial class ArithmeticEvaluator {
       throw new ArgumentException();
     }
   }
-  private sealed class StringValue : Frame {
+  private sealed class StringValue : StackValue {
     private string stringValue;
     public StringValue(string value){
       stringValue=value;
@@ -608,7 +608,7 @@ public partial class ArithmeticEvaluator {
     /// <summary>
     /// Widens to an Int32Value before arithmetic, so operations on small types run on int.
     /// </summary>
-    public override Frame Promote(){
+    public override StackValue Promote(){
       return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
@@ -650,7 +650,7 @@ public partial class ArithmeticEvaluator {
     public override void SetValue(object value){
       ushortValue=Convert.ToUInt16(value);
     }
-    public override Frame Promote(){
+    public override StackValue Promote(){
       return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
@@ -690,7 +690,7 @@ public partial class ArithmeticEvaluator {
     public override void SetValue(object value){
       boolValue=Convert.ToBoolean(value);
     }
-    public override Frame Promote(){
+    public override StackValue Promote(){
       return new Int32Value(ToInt32());
     }
     public override int ToInt32(){
@@ -716,7 +716,7 @@ public partial class ArithmeticEvaluator {
     public override void SetValue(object value){
       charValue=Convert.ToChar(value);
     }
-    public override Frame Promote(){
+    public override StackValue Promote(){
       return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){
@@ -756,7 +756,7 @@ public partial class ArithmeticEvaluator {
     public override void SetValue(object value){
       byteValue=Convert.ToByte(value);
     }
-    public override Frame Promote(){
+    public override StackValue Promote(){
       return new Int32Value(ToInt32());
     }
     public override sbyte ToSByte(){

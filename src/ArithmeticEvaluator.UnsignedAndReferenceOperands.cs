@@ -6,7 +6,7 @@ public partial class ArithmeticEvaluator
         /// <summary>
         /// Sign-extends to the 32-bit stack kind: -1 stays -1, not 255.
         /// </summary>
-        public override Frame Promote() {
+        public override StackValue Promote() {
             return new Int32Value(ToInt32());
         }
 
@@ -58,7 +58,7 @@ public partial class ArithmeticEvaluator
             uint32Value = System.Convert.ToUInt32(value);
         }
 
-        public override Frame Promote() {
+        public override StackValue Promote() {
             // The stack kind is signed 32-bit, so values above int.MaxValue become negative:
             // 0x80000000 becomes int.MinValue.
             return new Int32Value(ToInt32());
@@ -110,7 +110,7 @@ public partial class ArithmeticEvaluator
             uint64Value = System.Convert.ToUInt64(value);
         }
 
-        public override Frame Promote() {
+        public override StackValue Promote() {
             // Widens to the signed 64-bit stack kind, so 0xFFFFFFFFFFFFFFFF is pushed as -1.
             return new Int64Value(ToInt64());
         }
@@ -146,7 +146,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed class ObjectValue : Frame
+    private sealed class ObjectValue : StackValue
     {
         private object objectValue;
         public ObjectValue(object value) {
@@ -173,7 +173,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed partial class PointerValue : Frame
+    private sealed partial class PointerValue : StackValue
     {
         private object boxedValue;
         private System.Type valueType;
@@ -280,7 +280,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed partial class StructValue : Frame
+    private sealed partial class StructValue : StackValue
     {
         private object structValue;
         public StructValue(object value) {
@@ -307,7 +307,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed partial class ArrayValue : Frame
+    private sealed partial class ArrayValue : StackValue
     {
         private System.Array arrayValue;
         public ArrayValue(System.Array value) {
@@ -333,7 +333,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private abstract class BaseValue : Frame
+    private abstract class BaseValue : StackValue
     {
         /// <summary>
         /// Every BaseValue reports IsNull as true whatever it holds; the subclasses are references
@@ -464,7 +464,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed partial class MethodRef : Frame
+    private sealed partial class MethodRef : StackValue
     {
         private System.Reflection.MethodBase method;
         public MethodRef(System.Reflection.MethodBase value) {
@@ -496,7 +496,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed class IntPtrValue : Frame
+    private sealed class IntPtrValue : StackValue
     {
         private System.IntPtr pointer;
         private Operand inner;
@@ -592,7 +592,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed class NativeUIntValue : Frame
+    private sealed class NativeUIntValue : StackValue
     {
         private System.UIntPtr unsignedPointer;
         private Operand inner;
@@ -697,7 +697,7 @@ public partial class ArithmeticEvaluator
         }
     }
 
-    private sealed partial class EnumValue : Frame
+    private sealed partial class EnumValue : StackValue
     {
         private System.Enum enumValue;
         private Operand inner;

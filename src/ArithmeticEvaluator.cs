@@ -12,7 +12,7 @@ public partial class ArithmeticEvaluator
     {
         // Each operand is loaded as IL loads it: made into its value kind, then promoted to its
         // stack kind.
-        var values = new Frame[operands.Length];
+        var values = new StackValue[operands.Length];
 
         for (int i = 0; i < operands.Length; i++)
             values[i] = CreateOperand(operands[i]).Promote();
